@@ -1,0 +1,36 @@
+using UnityEngine;
+
+public class MonoSingleton<T> : MonoBehaviour where T : MonoBehaviour
+{
+    private static T s_Instance;
+
+    private static bool s_IsDestroyed;
+
+    public static T Instance
+    {
+        get
+        {
+            if (s_IsDestroyed)
+                return null;
+            if (s_Instance == null)
+            {
+                s_Instance = FindObjectOfType(typeof(T)) as T;
+                if (s_Instance == null)
+                {
+                    var go = new GameObject(typeof(T).Name);
+                    DontDestroyOnLoad(go);
+                    s_Instance = go.AddComponent(typeof(T)) as T;
+                }
+            }
+            return s_Instance;
+        }
+    }
+
+    protected virtual void OnDestroy()
+    {
+        if (s_Instance)
+            Destroy(s_Instance);
+        s_Instance = null;
+        s_IsDestroyed = true;
+    }
+}
