@@ -18,7 +18,7 @@ public class Block : MonoBehaviour {
 		X, Y, Z, None
 	}
 	public enum BlockState {
-		Default, Highlighted, GreyedOut, Deselected, Selected
+		Default, Highlighted, GreyedOut, Deselected, Selected, Rotate, BlockStateCount
 	}
 	public enum BlockType {
 		Empty, Path, Exit, Entrance

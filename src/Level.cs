@@ -712,7 +712,7 @@ public class Level : MonoBehaviour {
 		bl.highlighted = true ;
 	}
 
-	public bool dragging(bool on) {
+	public bool dragging(bool on = true) {
 		_isDragging = on;
 		if (!userInputMuted)
 			cam.isFixed = on;
