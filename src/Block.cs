@@ -949,7 +949,7 @@ public class Block : MonoBehaviour {
 
 		transform.Rotate(delta, Space.World);
 		// Refreshed so offsetToDirection maps offsets through the new frame.
-		orientation = transform.localRotation;
+		orientation = transform.rotation;
 	}
 
 	public Vector3 axisToVector(BlockAxis axis) {

@@ -282,11 +282,13 @@ public class CampaignsMenu : MonoBehaviour {
 
 	public void next() {
 		this.highlightCampaign(highlightIndex + 1);
+		this.moveToItem(highlightIndex);
 	}
 
     public void pervious()
     {
         this.highlightCampaign(highlightIndex - 1);
+        this.moveToItem(highlightIndex);
     }
 	
 	public void playCampaign() {

@@ -414,6 +414,10 @@ public class Game : MonoBehaviour
 
     private void showStartupAds()
     {
+        if (this.shouldShowAds())
+        {
+            this.showInterstitialAd(false, AdManager.AdLocations.Startup);
+        }
     }
 
     void OnApplicationQuit()
@@ -1053,7 +1057,7 @@ public class Game : MonoBehaviour
         AdManager.onWillShowAd = () =>
         {
             isShowingAd = true;
-            if ( !level.isPaused )
+            if ( level && !level.isPaused )
             {
                 level.pause(false);
             }

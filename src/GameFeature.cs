@@ -18,7 +18,7 @@ public class GameFeature:MonoBehaviour {
     private void LateUpdate() {
         changed = false; // reset
     }
-    private void refresh() {
+    public void refresh() {
         bool enable = GameManager.isVersionGreaterOrEqual(featureLevel);
         this.gameObject.SetActive(enable);
     }

@@ -104,6 +104,7 @@ public class GameManager:MonoBehaviour{
     
     private void loadVersionData() {
         GameFeature.changed = true;
+        foreach (GameFeature feature in Resources.FindObjectsOfTypeAll(typeof(GameFeature))) feature.refresh();
         AppPromotionIndicator.changed = true;
     }
 }

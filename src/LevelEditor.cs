@@ -123,7 +123,7 @@ public class LevelEditor : MonoBehaviour {
 			inputLevelSize.value = levelData.size;
 			labelLevelSize.text = "Cube Size: " + levelData.size;
 
-			inputCampaignId.maxValue = Game.get().campaigns.Length;
+			inputCampaignId.maxValue = Game.get().campaigns.Length - 1;
 			inputCampaignId.value = levelData.campaign;
 			labelCampaignId.text = "Campaign: " + levelData.campaign;
 

@@ -40,6 +40,7 @@ public class LevelStatsMenu : MonoBehaviour {
 		updateStats();
 		shareWidgetLevel.open(false);
 		shareWidgetRanks.open(false);
+		setupStatSharing();
 	}
 
 	// Update is called once per frame

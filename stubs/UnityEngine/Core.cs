@@ -47,7 +47,7 @@ namespace UnityEngine
 		public static Object[] FindObjectsOfType(Type type) {
 			var list = new List<Object>();
 			foreach (var go in Engine.allObjects())
-				if (go.activeInHierarchy && !go.pendingDestroy) {
+				if (go.activeInHierarchy && !go.dying) {
 					if (type.IsInstanceOfType(go)) list.Add(go);
 					foreach (var c in go.components) if (type.IsInstanceOfType(c) && !c.pendingDestroy) list.Add(c);
 				}
@@ -84,8 +84,8 @@ namespace UnityEngine
 		public GameObject(string name, params Type[] types) {
 			this.name = name;
 			Engine.roots.Add(this);
-			Engine.addComponent(this, typeof(Transform));
-			foreach (var t in types) AddComponent(t);
+			Engine.addComponent(this, types.Contains(typeof(RectTransform)) ? typeof(RectTransform) : typeof(Transform));
+			foreach (var t in types) if (t != typeof(RectTransform)) AddComponent(t);
 		}
 		internal GameObject(string name, bool rect) {
 			this.name = name;
@@ -94,6 +94,7 @@ namespace UnityEngine
 		}
 		public Transform transform { get { return (Transform)components[0]; } }
 		public GameObject gameObject { get { return this; } }
+		internal bool dying { get { return pendingDestroy || transform.parent != null && transform.parent.gameObject.dying; } }
 		public bool activeSelf { get { return activeSelfFlag; } }
 		public bool activeInHierarchy { get { return activeSelfFlag && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
@@ -117,7 +118,7 @@ namespace UnityEngine
 			foreach (var t in transform.selfAndDescendants()) if (t.gameObject.activeInHierarchy) Engine.send(t.gameObject, method, value);
 		}
 		public static GameObject Find(string name) {
-			foreach (var go in Engine.allObjects()) if (go.name == name && go.activeInHierarchy && !go.pendingDestroy) return go;
+			foreach (var go in Engine.allObjects()) if (go.name == name && go.activeInHierarchy && !go.dying) return go;
 			return null;
 		}
 		public static GameObject FindWithTag(string tag) { return Engine.allObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy && !g.pendingDestroy); }
@@ -220,13 +221,16 @@ namespace UnityEngine
 		static List<Routine> routines = new List<Routine>();
 		static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		static string pendingScene;
+		static bool building;
+		/// <summary>Keeps an object across scene loads (a prefab holder of the host, say).</summary>
+		public static void keep(GameObject go) { go.keep = true; }
 		public static float frameTime = 1f / 30f;
 		public static string loadedScene;
 
 		public static void registerScene(string name, Action build) { scenes[name] = build; }
 		/// <summary>Drops every object and pending work: a fresh engine, as at a new start of the program.</summary>
 		public static void reset() {
-			foreach (var go in roots.ToArray()) destroyNow(go);
+			foreach (var go in allObjects().ToList()) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
 			roots.Clear(); destroyQueue.Clear(); startQueue.Clear(); routines.Clear(); pendingScene = null; loadedScene = null;
 			Time.time = 0; Time.timeScale = 1; Time.deltaTime = 0; Time.frameCount = 0;
 			Input.reset();
@@ -236,16 +240,18 @@ namespace UnityEngine
 			if (!scenes.ContainsKey(name)) throw new ArgumentException("No scene named " + name);
 			pendingScene = name;
 		}
-		/// <summary>Loads a scene at once (used by the host for the first scene; LoadLevel waits for the frame's end).</summary>
-		public static void loadScene(string name) {
+		/// <summary>Loads a scene at once (used by the host for the first scene, which gets no OnLevelWasLoaded; LoadLevel waits for the frame's end).</summary>
+		public static void loadScene(string name, bool levelWasLoaded = false) {
 			foreach (var go in roots.ToArray()) if (!go.keep) Object.Destroy(go);
 			flushDestroys();
 			loadedScene = name;
 			var before = new HashSet<GameObject>(roots);
-			scenes[name]();
+			building = true;
+			try { scenes[name](); } finally { building = false; }
 			foreach (var go in roots.ToArray()) if (!before.Contains(go)) activateTree(go);
 			foreach (var go in roots.ToArray()) foreach (var t in go.transform.selfAndDescendants().ToArray())
-				if (t.gameObject.activeInHierarchy) send(t.gameObject, "OnLevelWasLoaded", 0);
+				if (levelWasLoaded && t.gameObject.activeInHierarchy && !t.gameObject.dying) send(t.gameObject, "OnLevelWasLoaded", 0);
+			flushDestroys(); // objects destroyed while loading (a duplicate in its Awake) go before any Start
 		}
 		public static IEnumerable<GameObject> allObjects() {
 			foreach (var r in roots.ToArray()) foreach (var t in r.transform.selfAndDescendants().ToArray()) if (!t.gameObject.destroyed) yield return t.gameObject;
@@ -268,7 +274,7 @@ namespace UnityEngine
 			routines.RemoveAll(r => r.stopped);
 			foreach (var b in behaviours()) if (isLive(b)) send(b, "LateUpdate", null);
 			flushDestroys();
-			if (pendingScene != null) { string s = pendingScene; pendingScene = null; loadScene(s); }
+			if (pendingScene != null) { string s = pendingScene; pendingScene = null; loadScene(s, true); }
 			Input.endFrame();
 		}
 		public static void run(float seconds) { int n = Math.Max(1, (int)Math.Round(seconds / frameTime)); for (int i = 0; i < n; i++) frame(); }
@@ -295,7 +301,7 @@ namespace UnityEngine
 			var c = (Component)Activator.CreateInstance(t, true);
 			c.go = go;
 			go.components.Add(c);
-			if (go.activeInHierarchy) wake(c);
+			if (go.activeInHierarchy && !building) wake(c);
 			return c;
 		}
 		static void wake(Component c) {
@@ -305,7 +311,7 @@ namespace UnityEngine
 			if (!c.started && c is MonoBehaviour) startQueue.Add(c);
 		}
 		internal static void activateTree(GameObject go) {
-			if (!go.activeInHierarchy) return;
+			if (!go.activeInHierarchy || building) return;
 			foreach (var t in go.transform.selfAndDescendants().ToArray()) {
 				var g = t.gameObject;
 				if (!g.activeInHierarchy || g.wasActive) continue;
@@ -314,6 +320,7 @@ namespace UnityEngine
 			}
 		}
 		internal static void deactivateTree(GameObject go) {
+			if (building) return;
 			foreach (var t in go.transform.selfAndDescendants().ToArray()) {
 				var g = t.gameObject;
 				if (!g.wasActive || g.activeInHierarchy) continue;
@@ -394,7 +401,7 @@ namespace UnityEngine
 			public void step() {
 				if (wait is WaitForSeconds) { if (Time.time < waitUntil) return; }
 				else if (wait is Coroutine co) { if (!co.done) return; }
-				else if (wait is WWW w) { if (!w.isDone) return; }
+				else if (wait is WWW w) w.waitDone();
 				wait = null;
 				while (!stopped) {
 					var top = stack.Peek();

@@ -122,6 +122,10 @@ namespace UnityEngine
 			return new TextAsset { name = Path.GetFileName(path), bytes = File.ReadAllBytes(file) };
 		}
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
+		/// <summary>Every live object of the type, inactive ones too.</summary>
+		public static Object[] FindObjectsOfTypeAll(Type type) {
+			return Engine.allObjects().SelectMany(g => g.components.Cast<Object>().Prepend(g)).Where(o => type.IsInstanceOfType(o) && !o.destroyed).ToArray();
+		}
 	}
 
 	public class WWW

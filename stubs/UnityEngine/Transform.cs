@@ -113,6 +113,12 @@ namespace UnityEngine
 		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
 		public void Translate(Vector3 v, Space relativeTo = Space.Self) { position += relativeTo == Space.Self ? rotation * v : v; }
 		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
+		/// <summary>Searches this object and its children depth first; only active objects unless includeInactive.</summary>
+		public new T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
+		public new Component GetComponentInChildren(Type t) { return selfAndDescendants().Where(d => d.gameObject.activeInHierarchy).Select(d => d.gameObject.GetComponent(t)).FirstOrDefault(c => c != null); }
+		public new T[] GetComponentsInChildren<T>(bool includeInactive = false) {
+			return selfAndDescendants().Where(d => includeInactive || d.gameObject.activeInHierarchy).SelectMany(d => d.gameObject.components.Where(c => !c.destroyed).OfType<T>()).ToArray();
+		}
 	}
 
 	public class RectTransform : Transform
