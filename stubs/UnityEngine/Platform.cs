@@ -136,6 +136,7 @@ namespace UnityEngine
 		public byte[] bytes = new byte[0];
 		public WWW(string url) {
 			this.url = url;
+			if (Application.internetReachability == NetworkReachability.NotReachable) { error = "No connection"; task = Task.CompletedTask; return; }
 			task = Task.Run(async () => {
 				try {
 					var r = await client.GetAsync(url);
@@ -156,8 +157,10 @@ namespace UnityEngine
 		public string ip;
 		public Ping(string address) {
 			ip = address;
-			try { task = new System.Net.NetworkInformation.Ping().SendPingAsync(address, 2000); } catch (Exception) { task = null; }
+			if (Application.internetReachability == NetworkReachability.NotReachable) task = new TaskCompletionSource<System.Net.NetworkInformation.PingReply>().Task;
+			else try { task = new System.Net.NetworkInformation.Ping().SendPingAsync(address, 2000); } catch (Exception) { task = null; }
 		}
+		/// <summary>Done once answered; never without a network.</summary>
 		public bool isDone { get { return task == null || task.IsCompleted; } }
 		public int time { get { return task != null && task.IsCompletedSuccessfully && task.Result.Status == System.Net.NetworkInformation.IPStatus.Success ? (int)task.Result.RoundtripTime : -1; } }
 	}
