@@ -2,6 +2,8 @@
 // OpenIABEventManager). Billing is reported supported; the store lists no products and every
 // purchase answers unpaid (purchaseFailedEvent). Only test code may set OpenIAB.testPaid, which makes
 // purchases succeed; paid purchases are then reported by queryInventory and restoreTransactions.
+// The billing service answers later, as messages to the event manager object: on its next Update.
+// Purchases belong to the device: a new save folder starts without them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,8 +67,13 @@ namespace OnePF
 		public static bool testPaid = false;
 
 		private static readonly List<Purchase> _paid = new List<Purchase>();
+		private static string _device;
 
-		public static void init(Options options) { OpenIABEventManager.billingSupportedEvent?.Invoke(); }
+		public static void init(Options options)
+		{
+			if (_device != UnityEngine.Application.persistentDataPath) { _device = UnityEngine.Application.persistentDataPath; _paid.Clear(); }
+			OpenIABEventManager.answer(() => OpenIABEventManager.billingSupportedEvent?.Invoke());
+		}
 
 		// Every sku is sold under its own name here, so the mapping changes nothing.
 		public static void mapSku(string sku, string storeName, string storeSku) { }
@@ -74,27 +81,34 @@ namespace OnePF
 		public static void purchaseProduct(string sku, string developerPayload)
 		{
 			if (!testPaid) {
-				OpenIABEventManager.purchaseFailedEvent?.Invoke(-1005, "Purchase of " + sku + " was not paid");
+				OpenIABEventManager.answer(() => OpenIABEventManager.purchaseFailedEvent?.Invoke(-1005, "Purchase of " + sku + " was not paid"));
 				return;
 			}
 			Purchase purchase = new Purchase { Sku = sku, DeveloperPayload = developerPayload };
 			_paid.Add(purchase);
-			OpenIABEventManager.purchaseSucceededEvent?.Invoke(purchase);
+			OpenIABEventManager.answer(() => OpenIABEventManager.purchaseSucceededEvent?.Invoke(purchase));
 		}
 
-		public static void queryInventory() { OpenIABEventManager.queryInventorySucceededEvent?.Invoke(new Inventory(new List<Purchase>(_paid))); }
+		public static void queryInventory()
+		{
+			Inventory inventory = new Inventory(new List<Purchase>(_paid));
+			OpenIABEventManager.answer(() => OpenIABEventManager.queryInventorySucceededEvent?.Invoke(inventory));
+		}
 
 		public static void queryInventory(string[] inAppSkus)
 		{
 			List<Purchase> owned = _paid.Where(p => inAppSkus.Any(s => string.Equals(s, p.Sku, StringComparison.OrdinalIgnoreCase))).ToList();
-			OpenIABEventManager.queryInventorySucceededEvent?.Invoke(new Inventory(owned));
+			OpenIABEventManager.answer(() => OpenIABEventManager.queryInventorySucceededEvent?.Invoke(new Inventory(owned)));
 		}
 
 		public static void restoreTransactions()
 		{
-			foreach (Purchase p in _paid)
-				OpenIABEventManager.transactionRestoredEvent?.Invoke(p.Sku);
-			OpenIABEventManager.restoreSucceededEvent?.Invoke();
+			List<Purchase> paid = new List<Purchase>(_paid);
+			OpenIABEventManager.answer(() => {
+				foreach (Purchase p in paid)
+					OpenIABEventManager.transactionRestoredEvent?.Invoke(p.Sku);
+				OpenIABEventManager.restoreSucceededEvent?.Invoke();
+			});
 		}
 	}
 }
@@ -112,4 +126,12 @@ public class OpenIABEventManager : UnityEngine.MonoBehaviour
 	public static Action<string> transactionRestoredEvent;
 	public static Action restoreSucceededEvent;
 	public static Action<string> restoreFailedEvent;
+
+	private static readonly Queue<Action> _answers = new Queue<Action>();
+
+	internal static void answer(Action a) { _answers.Enqueue(a); }
+
+	void Awake() { DontDestroyOnLoad(gameObject); _answers.Clear(); }
+
+	void Update() { while (_answers.Count > 0) _answers.Dequeue()(); }
 }
