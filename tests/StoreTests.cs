@@ -151,4 +151,167 @@ public class StoreTests
 		Assert.Equal((int)Items.UpgradeSolutions, AppStore.IAPurchase.purchaseFromSKU("sku_solutions").id);
 		Assert.Same(AppStore.IAPurchase.purchaseFromSKU("SKU_SOLUTIONS"), AppStore.IAPurchase.purchaseFromSKU("Sku_Solutions"));
 	}
+
+	/// <summary>Continue on the stats screen (and rank notifications) until the next level has loaded and its intros are closed.</summary>
+	static void next(Level level)
+	{
+		int idx = level.index;
+		for (int i = 0; i < 4 && level.index == idx; i++) Play.run("click Continue", "wait 6");
+		for (int i = 0; i < 6 && level.isPaused; i++) Play.run("click Confirm", "wait 2");
+	}
+
+	[Fact]
+	public void startupAdThenInterstitialsFromAdsShowFromLevelOnEveryOtherLoadAndAVideoAfterUnpausedPlay()
+	{
+		online();
+		Assert.Equal(new[] { "Startup" }, adsViewed());
+		Assert.True(shows("MSG_HINT_REMOVE_ADS"));
+
+		var level = play(2);
+		complete(level); // index 2, load 1: below adsShowFromLevel
+		next(level);
+		complete(level); // index 3, load 2: cached only
+		Assert.Equal(new[] { "Startup" }, adsViewed());
+		next(level);
+
+		// A video after adVideoTimeInterval s of play; on a cellular network it falls back to an interstitial, which pauses play.
+		Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
+		bool pausedDuringAd = false;
+		ChartboostSDK.Chartboost.didDisplayInterstitial += l => pausedDuringAd = level.isPaused && Game.isShowingAd;
+		Game.get().adVideoTimeInterval = 25;
+		Play.run("wait 25");
+		Assert.Equal(new[] { "Startup", "Pause" }, adsViewed());
+		Assert.Equal("video_interstitial", logged("Ad_Viewed").Last().parameters["type"]);
+		Assert.True(pausedDuringAd);
+		Assert.False(level.isPaused || Game.isShowingAd);
+
+		complete(level); // index 4, load 3: shown
+		Assert.Equal(new[] { "Startup", "Pause", "Level Start" }, adsViewed());
+	}
+
+	[Fact]
+	public void interstitialLocationsRotateOnShowsAndCachingUsesTheNextOne()
+	{
+		online();
+		var level = play(3);
+		var cached = new List<string>();
+		ChartboostSDK.Chartboost.didCacheInterstitial += l => cached.Add(l.ToString());
+		for (int load = 1; load <= 5; load++) {
+			level.levelsLoadCounter = load;
+			Game.get().onLevelCompleted();
+		}
+		Assert.Equal(new[] { "Startup", "Level Start", "TurnComplete", "Level Complete" }, adsViewed());
+		Assert.Equal(new[] { "TurnComplete", "Level Complete" }, cached);
+	}
+
+	[Fact]
+	public void aFailedAdLoadTriesTheNextNetworkOnce()
+	{
+		Play.home();
+		int chartboost = 0, adTapsy = 0;
+		ChartboostSDK.Chartboost.didFailToLoadInterstitial += (l, e) => chartboost++;
+		AdTapsy.OnAdFailedToShow += () => adTapsy++;
+		bool? completed = null;
+		AdManager.showInterstitial("Default", (done, canceled) => completed = done);
+		Assert.Equal((1, 1, false), (chartboost, adTapsy, completed));
+	}
+
+	[Fact]
+	public void noAdsAtAllWithAdFreeOrFullVersion()
+	{
+		foreach (var item in new[] { Items.UpgradeAdFree, Items.UpgradeFullVersion }) {
+			online();
+			Game.get().player.inventory.setItemUnits(item, 1);
+			Game.get().updatePlayer();
+			online(fresh: false);
+			Game.get().adVideoTimeInterval = 5;
+			var level = play(4);
+			level.levelsLoadCounter = 1;
+			Play.run("wait 10");
+			complete(level);
+			Assert.Empty(adsViewed());
+		}
+	}
+
+	[Fact]
+	public void sharingTheLevelResultAndARankPostsOncePaysIncentivizedClientsAndFailsOffline()
+	{
+		Play.home();
+		Game.get().Social.logout(SocialManager.SocialPlatform.FACEBOOK);
+		var level = play(3);
+		complete(level);
+		Play.run("click ShareLevel", "wait 1");
+		Assert.True(shows("MSG_SOCIAL_LOGINFAILED"));
+		Assert.Empty(logged("Shared"));
+
+		online(GameManager.ClientVersion.Incentivized);
+		level = play(3);
+		Game.get().player.inventory.addItemUnits(Items.Coins, 1000); // reaches Rank_0003 on completion
+		complete(level);
+		var share = level.statsMenu.GetComponent<LevelStatsMenu>().shareWidgetLevel;
+		int start = coins;
+		Play.run("click ShareLevel", "wait 1");
+		Assert.True(shows("MSG_SOCIAL_SHAREDSUCCESS"));
+		Assert.Equal(start + 100, coins);
+		Assert.False(share.gameObject.activeSelf);
+		share.shareUserStory();
+		Assert.Equal(start + 100, coins);
+		Assert.Equal("YOUR_APP_NAMESPACE:master", Assert.Single(logged("Shared")).parameters["type"]);
+
+		Play.run("click Continue", "wait 1", "click ShareRank", "wait 1");
+		Assert.Equal(start + 300, coins);
+		Assert.Equal(2, logged("Shared").Count());
+	}
+
+	[Fact]
+	public void analyticsEventsCarryTheirParametersLevelPlayedIsTimedOddListsAndDisabledAnalyticsSendNothing()
+	{
+		Play.home();
+		var level = play(3);
+		Assert.Equal("3", logged("Level_Played").Single(e => e.kind == Flurry.EventKind.Begin).parameters["level_idx"]);
+		complete(level);
+		Assert.Equal("True", logged("Level_Played").Single(e => e.kind == Flurry.EventKind.End).parameters["completed"]);
+		Assert.Equal("1", Assert.Single(logged("Level_Completed")).parameters["campaign"]);
+
+		int count = Flurry.Instance.events.Count;
+		Game.get().logAnalyticsEventParams(Game.TrackedEvents.Shared, "type", "story", "platform");
+		Assert.Equal(count, Flurry.Instance.events.Count);
+		Game.get().analyticsEnabled = false;
+		next(level);
+		complete(level);
+		Game.get().logAnalyticsEventParams(Game.TrackedEvents.Shared, "type", "story");
+		Assert.Equal(count, Flurry.Instance.events.Count);
+	}
+
+	[Fact]
+	public void socialManagerCallsReportThroughTheSignInToTheirCallbacks()
+	{
+		online();
+		var social = Game.get().Social;
+		var fb = SocialManager.SocialPlatform.FACEBOOK;
+		var results = new List<bool>();
+		SocialManager.SocialProfile user = null;
+		social.login(fb, (u, payload, message) => user = u);
+		Assert.True(social.isLoggedIn(fb));
+		Assert.Equal(user.ProfileId, social.getUserProfile(fb).ProfileId);
+		Assert.Equal(fb, user.Platform);
+		Action<bool, string, string> done = (ok, payload, message) => results.Add(ok);
+		social.likePage(fb, "page", done);
+		social.shareStatus(fb, "status", done);
+		social.shareFeedStory(fb, "message", "name", "caption", "description", "link", "picture", done);
+		social.sharePicture(fb, new Texture2D(1, 1), "title", "message", done);
+		social.inviteFriends(fb, "message", "title", done);
+		social.openAppRatings((ok, payload) => results.Add(ok));
+		social.logout(fb, (ok, message) => results.Add(ok));
+		Assert.Equal(Enumerable.Repeat(true, 7), results);
+		Assert.False(social.isLoggedIn(fb));
+
+		Application.internetReachability = NetworkReachability.NotReachable;
+		string error = null;
+		social.login(fb, (u, payload, message) => { user = u; error = message; });
+		social.inviteFriends(fb, "message", "title", done);
+		Assert.Null(user);
+		Assert.NotEmpty(error);
+		Assert.False(results.Last());
+	}
 }
