@@ -26,12 +26,12 @@ public class MenuTests
 	}
 
 	/// <summary>A new player accepts the terms with the registration stand-in answering the given client version.</summary>
-	static void registered(int payload)
+	static void registered(int payload, bool fresh = true)
 	{
 		int port = freePort();
 		var server = new RegistrationServer(port, payload);
 		server.start();
-		try { Play.start(false, registration: "http://127.0.0.1:" + port + "/register"); Play.run("click Accept", "wait 3"); }
+		try { Play.start(false, fresh: fresh, registration: "http://127.0.0.1:" + port + "/register"); Play.run("click Accept", "wait 3"); }
 		finally { server.stop(); }
 	}
 
@@ -39,10 +39,15 @@ public class MenuTests
 	public void registrationStoresClientIdAndVersionAndRefreshesFeatures()
 	{
 		registered((int)GameManager.ClientVersion.Incentivized);
-		Assert.StartsWith("client-", GameManager.clientID);
+		string id = GameManager.clientID;
+		Assert.StartsWith("client-", id);
 		Assert.Equal(GameManager.ClientVersion.Incentivized, GameManager.clientVersion);
 		Assert.NotNull(Host.find<Button>("FreeCoins"));
 		Assert.Null(Host.find<Button>("MoreApps"));
+
+		registered((int)GameManager.ClientVersion.Standard, fresh: false);
+		Assert.Equal(id, GameManager.clientID);
+		Assert.Null(Host.find<Button>("FreeCoins"));
 	}
 
 	[Fact]
