@@ -1,22 +1,26 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
 
+/// <summary>J27: what a player earned and chose holds across a restart of the host on the same save folder.</summary>
 public class PersistenceTests
 {
 	[Fact]
-	public void profileSavedThroughDataStorageIsWhatANewPlayerLoads()
+	public void coinsItemsRanksLevelStatsAndSettingsSurviveARestart()
 	{
-		Engine.reset();
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Path.GetRandomFileName());
-		var first = new GameObject("Game").AddComponent<Player>();
-		first.inventory.addItemUnits(Items.Coins, 50);
-		first.levelStats(7).bestMoves = 12;
-		first.saveProfiles();
+		Play.home();
+		// the tutorial skipped and completed (item RewardLevel1, rank 1), the next level's solution bought (coins 100 -> 0)
+		Play.run("click Play", "wait 5", "click OK", "wait 2", "click Got it", "wait 2", "click Skip", "wait 2", "click Got it", "wait 3", "click OK", "wait 3", "click Continue", "wait 5",
+			"click OK", "wait 2", "click Got it", "wait 2", "click Hints", "click UnlockSolution", "wait 2", "click SolverClose", "click Pause", "click Quit", "wait 3",
+			"click Settings", "click Music", "click Sounds", "click Portrait", "click Language", "click Deutsch", "wait 2");
+		Assert.Equal(0, Game.get().player.inventory.getItem(Items.Coins).units);
 
-		Engine.reset();
-		var second = new GameObject("Game").AddComponent<Player>();
-		Assert.Equal(first.startCoinBalance + 50, second.inventory.getItem(Items.Coins).units);
-		Assert.Equal(12, second.levelStats(7).bestMoves);
+		Play.start(fresh: false);
+		var player = Game.get().player;
+		Assert.Equal(new object[] { 0, 1, true }, new object[] { player.inventory.getItem(Items.Coins).units, player.inventory.getItem(Items.RewardLevel1).units, player.ranks[Ranks.Rank_0001].unlocked });
+		Assert.Equal(new[] { true, false, true }, new[] { player.levelStats(1).completed, player.levelStats(2).completed, player.levelStats(2).unlockedSolution });
+		Assert.Equal(new[] { false, false, true }, new[] { Game.get().musicOn, Game.get().soundsOn, Game.get().portraitModeOn });
+		Play.run("click Settings");
+		Assert.Contains("button: Music [Musik AUS]", Play.run("show"));
+		Assert.Equal("de", TextManager.get().currentLanguage);
 	}
 }

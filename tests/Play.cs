@@ -8,7 +8,7 @@ using Xunit;
 /// <summary>Starts the host as a player would, on a fresh save folder, and types commands.</summary>
 static class Play
 {
-	public static string save;
+	public static string save, data;
 
 	public static void start(bool offline = true, bool editor = false, bool fresh = true, string registration = null)
 	{
@@ -16,7 +16,9 @@ static class Play
 		Debug.quiet = true;
 		var o = new HostOptions { offline = offline, editor = editor, savePath = save };
 		if (registration != null) o.registrationUrl = registration;
-		if (editor) o.dataPath = copyData();
+		if (fresh) data = null;
+		if (editor && data == null) data = copyData();
+		o.dataPath = data;
 		Host.start(o);
 	}
 
