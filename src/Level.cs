@@ -1112,6 +1112,7 @@ public class Level : MonoBehaviour {
 
 		private int _generateUID() {
 			int id = (Int32) (DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
+			while (Game.get().levelsData.Exists(l => l._UID == id)) id++;
 			return id;
 		}
 

@@ -103,5 +103,7 @@ public class EditorTests
 		Assert.Equal(new object[] { 4, "Level 3" }, new object[] { editor.levelData.UID, editor.labelLevelID.text });
 		Play.start(editor: true, fresh: false);
 		Assert.Equal(new[] { 1, 3, 4 }, uids());
+		Play.run("click Play", "wait 5", "click Editor", "wait 1", "click New", "click New");	// two in the same second
+		Assert.Equal(5, uids().Distinct().Count());
 	}
 }
