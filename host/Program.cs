@@ -91,8 +91,7 @@ public static class Host
 				return true;
 			}
 			case "set": {
-				int space = rest.LastIndexOf(' ');
-				for (int i = rest.IndexOf(' '); i >= 0 && i < space; i = rest.IndexOf(' ', i + 1)) if (find<InputField>(rest.Substring(0, i)) != null) { space = i; break; }	// an input's text may hold spaces
+				int space = rest.IndexOf(' ');	// the name is one word; an input's text may hold spaces
 				string name = space < 0 ? rest : rest.Substring(0, space), value = space < 0 ? "" : rest.Substring(space + 1);
 				if (!set(name, value)) output.WriteLine("No active input named " + name);
 				else Engine.frame();
