@@ -1,6 +1,6 @@
-// Stand-in for Unity Ads (UnityEngine.Advertisements): once initialized, an ad is ready whenever
-// the internet is reachable, and Show plays it to the end at once (ShowResult.Finished); an ad
-// that is not ready answers ShowResult.Failed.
+// Stand-in for Unity Ads (UnityEngine.Advertisements): once initialized, an ad is ready (cached at
+// once), and Show plays it to the end at once (ShowResult.Finished); with no internet connection
+// the ad fails to load and Show answers ShowResult.Failed.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -25,12 +25,12 @@ namespace UnityEngine.Advertisements
 
 		public static bool isReady(string zoneId = null)
 		{
-			return _initialized && Application.internetReachability != NetworkReachability.NotReachable;
+			return _initialized;
 		}
 
 		public static void Show(string zoneId = null, ShowOptions options = null)
 		{
-			ShowResult result = isReady(zoneId) ? ShowResult.Finished : ShowResult.Failed;
+			ShowResult result = isReady(zoneId) && Application.internetReachability != NetworkReachability.NotReachable ? ShowResult.Finished : ShowResult.Failed;
 			if (options != null && options.resultCallback != null) options.resultCallback(result);
 		}
 	}
