@@ -126,7 +126,6 @@ namespace UnityEngine
 		public Dictionary<string, float> floats = new Dictionary<string, float>();
 		public void Play(string name) { state = name; }
 		public void SetBool(string name, bool v) { bools[name] = v; }
-		public bool GetBool(string name) { return bools.TryGetValue(name, out var v) && v; }
 		public void SetFloat(string name, float v) { floats[name] = v; }
 	}
 	public class AudioClip : Object
@@ -148,8 +147,7 @@ namespace UnityEngine
 		public void PlayOneShot(AudioClip c) { lastOneShot = c; }
 		public void PlayOneShot(AudioClip c, float volume) { lastOneShot = c; }
 	}
-	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-	public class Canvas : Behaviour { public RenderMode renderMode; public Camera worldCamera; public int sortingOrder; }
+	public class Canvas : Behaviour {}
 	public class CanvasGroup : Component { public float alpha = 1; public bool interactable = true, blocksRaycasts = true; }
 	public static class Gizmos
 	{

@@ -37,7 +37,6 @@ namespace UnityEngine
 			Engine.destroyQueue.Add(o);
 			o.pendingDestroy = true;
 		}
-		public static void DestroyImmediate(Object o) { Engine.destroyNow(o); }
 		public static void DontDestroyOnLoad(Object o) {
 			GameObject go = o is Component c ? c.gameObject : o as GameObject;
 			if (go != null) go.transform.root.gameObject.keep = true;
@@ -111,18 +110,12 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
 		public Component GetComponentInChildren(Type t) { return transform.GetComponentInChildren(t); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
-		public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
 		public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Engine.send(this, method, value); }
 		public void SendMessage(string method, SendMessageOptions options) { Engine.send(this, method, null); }
-		public void BroadcastMessage(string method, object value = null) {
-			foreach (var t in transform.selfAndDescendants()) if (t.gameObject.activeInHierarchy) Engine.send(t.gameObject, method, value);
-		}
 		public static GameObject Find(string name) {
 			foreach (var go in Engine.allObjects()) if (go.name == name && go.activeInHierarchy && !go.dying) return go;
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return Engine.allObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy && !g.pendingDestroy); }
-		public bool CompareTag(string t) { return tag == t; }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 	}
 
@@ -140,10 +133,7 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
 		public Component GetComponentInChildren(Type t) { return transform.GetComponentInChildren(t); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
-		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(method, value); }
-		public void BroadcastMessage(string method, object value = null) { go.BroadcastMessage(method, value); }
-		public bool CompareTag(string t) { return go.tag == t; }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
@@ -182,9 +172,6 @@ namespace UnityEngine
 		public void StopCoroutine(string method) { foreach (var r in routines.ToArray()) if (r.handle.methodName == method) r.stop(); }
 		public void StopAllCoroutines() { foreach (var r in routines.ToArray()) r.stop(); }
 		public void Invoke(string method, float time) { Engine.start(this, Engine.invokeLater(this, method, time)).methodName = "Invoke:" + method; }
-		public void CancelInvoke(string method) { StopCoroutine("Invoke:" + method); }
-		public void CancelInvoke() { foreach (var r in routines.ToArray()) if (r.handle.methodName?.StartsWith("Invoke:") == true) r.stop(); }
-		public bool IsInvoking(string method) { return routines.Any(r => r.handle.methodName == "Invoke:" + method); }
 		public static void print(object message) { Debug.Log(message); }
 	}
 
@@ -260,10 +247,7 @@ namespace UnityEngine
 		/// <summary>Runs one frame: mouse messages, Start, Update, coroutines, LateUpdate, destroys, scene load.</summary>
 		public static void frame() {
 			Time.deltaTime = frameTime * Time.timeScale;
-			Time.unscaledDeltaTime = frameTime;
 			Time.time += Time.deltaTime;
-			Time.unscaledTime += frameTime;
-			Time.realtimeSinceStartup += frameTime;
 			Time.frameCount++;
 			Input.beginFrame();
 			runStarts();
@@ -495,9 +479,8 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		public static float time, deltaTime, timeScale = 1, unscaledTime, unscaledDeltaTime, realtimeSinceStartup;
+		public static float time, deltaTime, timeScale = 1;
 		public static int frameCount;
-		public static float fixedDeltaTime = 0.02f;
 	}
 
 	public static class Debug

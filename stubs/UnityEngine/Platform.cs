@@ -27,10 +27,8 @@ namespace UnityEngine
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
 		public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static List<string> openedUrls = new List<string>();
-		public static string loadedLevelName { get { return Engine.loadedScene; } }
 		public static void OpenURL(string url) { openedUrls.Add(url); Console.WriteLine("OpenURL: " + url); }
 		public static void LoadLevel(string name) { Engine.requestScene(name); }
-		public static void Quit() { Engine.broadcast("OnApplicationQuit"); }
 	}
 
 	public static class Screen
@@ -45,13 +43,11 @@ namespace UnityEngine
 		static bool[] held = new bool[3], prev = new bool[3], frameHeld = new bool[3];
 		public static bool touchSupported;
 		public static Touch[] touches = new Touch[0];
-		public static int touchCount { get { return touches.Length; } }
 		static HashSet<KeyCode> keys = new HashSet<KeyCode>();
 		static Collider over, pressed;
 
 		/// <summary>The host's side: where the pointer is and which buttons are held.</summary>
 		public static void setMouse(Vector3 position, bool button0, bool button1 = false) { mousePosition = position; held[0] = button0; held[1] = button1; }
-		public static void setKey(KeyCode key, bool down) { if (down) keys.Add(key); else keys.Remove(key); }
 		internal static void reset() { held = new bool[3]; prev = new bool[3]; frameHeld = new bool[3]; keys.Clear(); over = pressed = null; mousePosition = Vector3.zero; }
 		internal static void beginFrame() { frameHeld = (bool[])held.Clone(); }
 		internal static void endFrame() { prev = frameHeld; }
@@ -105,10 +101,8 @@ namespace UnityEngine
 		public static int GetInt(string key, int d = 0) { return prefs.TryGetValue(key, out var v) && int.TryParse(v, out var i) ? i : d; }
 		public static float GetFloat(string key, float d = 0) { return prefs.TryGetValue(key, out var v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var f) ? f : d; }
 		public static string GetString(string key, string d = "") { return prefs.TryGetValue(key, out var v) ? v : d; }
-		public static bool HasKey(string key) { return prefs.ContainsKey(key); }
 		public static void DeleteKey(string key) { prefs.Remove(key); save(); }
 		static void save() { Directory.CreateDirectory(Application.persistentDataPath); File.WriteAllLines(file, prefs.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value))); }
-		public static void Save() { save(); }
 	}
 
 	public static class Resources
