@@ -16,7 +16,6 @@ namespace UnityEngine
 		internal bool destroyed, pendingDestroy;
 		string _name = "";
 		public virtual string name { get { return _name; } set { _name = value; } }
-		public HideFlags hideFlags;
 		public int GetInstanceID() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
@@ -30,10 +29,8 @@ namespace UnityEngine
 		public override bool Equals(object o) { return o is Object ob ? this == ob : (o == null && !alive(this)); }
 		public override int GetHashCode() { return GetInstanceID(); }
 
-		public static void Destroy(Object o) { Destroy(o, 0); }
-		public static void Destroy(Object o, float t) {
+		public static void Destroy(Object o) {
 			if (!alive(o)) return;
-			if (t > 0) { Engine.later(t, () => Destroy(o)); return; }
 			Engine.destroyQueue.Add(o);
 			o.pendingDestroy = true;
 		}
@@ -68,7 +65,6 @@ namespace UnityEngine
 			t.position = position; t.rotation = rotation;
 			return o;
 		}
-		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 	}
 
 	public class GameObject : Object
@@ -96,7 +92,6 @@ namespace UnityEngine
 		internal bool dying { get { return pendingDestroy || transform.parent != null && transform.parent.gameObject.dying; } }
 		public bool activeSelf { get { return activeSelfFlag; } }
 		public bool activeInHierarchy { get { return activeSelfFlag && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public void SetActive(bool value) {
 			if (activeSelfFlag == value) return;
 			activeSelfFlag = value;
@@ -106,7 +101,6 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component GetComponent(Type t) { return components.FirstOrDefault(c => t.IsInstanceOfType(c) && !c.destroyed); }
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component GetComponent(string type) { return components.FirstOrDefault(c => c.GetType().Name == type && !c.destroyed); }
 		public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
 		public Component GetComponentInChildren(Type t) { return transform.GetComponentInChildren(t); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
@@ -129,7 +123,6 @@ namespace UnityEngine
 		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public Component GetComponent(Type t) { return go.GetComponent(t); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public Component GetComponent(string t) { return go.GetComponent(t); }
 		public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
 		public Component GetComponentInChildren(Type t) { return transform.GetComponentInChildren(t); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
@@ -162,7 +155,7 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.start(this, routine); }
 		public Coroutine StartCoroutine(string method, object value = null) {
 			var m = Engine.method(GetType(), method);
-			var e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
+			var e = (IEnumerator)Engine.call(this, m, value);
 			var c = Engine.start(this, e);
 			c.methodName = method;
 			return c;
@@ -187,9 +180,7 @@ namespace UnityEngine
 		internal float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-	public class WaitForEndOfFrame : YieldInstruction {}
 
-	public enum HideFlags { None, HideInHierarchy, HideInInspector, DontSave, NotEditable, HideAndDontSave }
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 	public enum Space { World, Self }
 
@@ -357,11 +348,12 @@ namespace UnityEngine
 		internal static void send(Component c, string name, object value) {
 			var m = method(c.GetType(), name);
 			if (m == null || c.destroyed) return;
-			var ps = m.GetParameters();
-			object result;
-			try { result = m.Invoke(c, ps.Length == 0 ? null : new[] { value }); }
+			if (call(c, m, value) is IEnumerator e && c is MonoBehaviour mb) start(mb, e);
+		}
+		/// <summary>Calls m on target, with value when m takes a parameter; its exceptions come out unwrapped.</summary>
+		internal static object call(object target, MethodInfo m, object value) {
+			try { return m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { value }); }
 			catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
-			if (result is IEnumerator e2 && c is MonoBehaviour mb) start(mb, e2);
 		}
 		internal static void send(GameObject go, string name, object value) {
 			foreach (var c in go.components.ToArray()) if (c is MonoBehaviour) send(c, name, value);
@@ -417,12 +409,6 @@ namespace UnityEngine
 			if (time > 0) yield return new WaitForSeconds(time);
 			send(b, name, null);
 		}
-		static MonoBehaviour timer;
-		internal static void later(float t, Action a) {
-			if (!timer) { var g = new GameObject("EngineTimer"); g.keep = true; timer = g.AddComponent<MonoBehaviour>(); }
-			start(timer, after(t, a));
-		}
-		static IEnumerator after(float t, Action a) { yield return new WaitForSeconds(t); a(); }
 
 		// Instantiate
 		internal static GameObject cloneTree(GameObject src, Transform parent, Dictionary<object, object> map) {

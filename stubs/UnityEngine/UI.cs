@@ -21,13 +21,11 @@ namespace UnityEngine.Events
 		public string method;
 		public object argument;
 		public bool hasArgument;
-		internal void invoke(object dynamicArg, bool dynamic) {
+		internal void invoke(object dynamicArg) {
 			if (!target) return;
 			var m = Engine.method(target.GetType(), method);
 			if (m == null) throw new MissingMethodException(target.GetType().Name, method);
-			object[] args = m.GetParameters().Length == 0 ? null : new[] { hasArgument ? argument : dynamicArg };
-			try { m.Invoke(target, args); }
-			catch (System.Reflection.TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+			Engine.call(target, m, hasArgument ? argument : dynamicArg);
 		}
 	}
 
@@ -48,7 +46,7 @@ namespace UnityEngine.Events
 		public void RemoveListener(UnityAction a) { listeners?.Remove(a); }
 		public void RemoveAllListeners() { listeners?.Clear(); }
 		public void Invoke() {
-			foreach (var c in persistentCalls.ToArray()) c.invoke(null, false);
+			foreach (var c in persistentCalls.ToArray()) c.invoke(null);
 			foreach (var a in (listeners ?? new List<UnityAction>()).ToArray()) a();
 		}
 	}
@@ -61,7 +59,7 @@ namespace UnityEngine.Events
 		public void RemoveListener(UnityAction<T> a) { listeners?.Remove(a); }
 		public void RemoveAllListeners() { listeners?.Clear(); }
 		public void Invoke(T arg) {
-			foreach (var c in persistentCalls.ToArray()) c.invoke(arg, true);
+			foreach (var c in persistentCalls.ToArray()) c.invoke(arg);
 			foreach (var a in (listeners ?? new List<UnityAction<T>>()).ToArray()) a(arg);
 		}
 	}
