@@ -398,12 +398,15 @@ public class Game : MonoBehaviour
             return;
         }
 
-        mainMenu.switchScreen("Home");
-        this.toggleMenuAudio(this.musicOn);
-        this.checkAppLaunch();
-        // A Level object present here means the launch happened in a level scene, and startup ads
-        // are only requested from a menu scene.
+        // A Level object present here means the launch happened in a level scene: the menu stays
+        // hidden and silent there, and startup ads are only requested from a menu scene.
         this.level = GameObject.FindObjectOfType<Level>();
+        if ( !this.level )
+        {
+            mainMenu.switchScreen("Home");
+            this.toggleMenuAudio(this.musicOn);
+        }
+        this.checkAppLaunch();
         
         // If this is game start and not level start
         if ( !this.level )
@@ -1453,13 +1456,14 @@ public class Game : MonoBehaviour
     #region UI
 
     /// <summary>
-    /// Does nothing when there is no menu or the menu has no audio source, e.g. in a level scene.
+    /// Does nothing when there is no menu or the menu has no audio source. While a level is
+    /// loaded the kept menu's music stays off, so that only the level's music plays.
     /// </summary>
     public void toggleMenuAudio(bool on)
     {
         if ( null != this.mainMenu && null != this.mainMenu.audioSource)
         {
-            if ( on )
+            if ( on && !this.level )
             {
                 this.mainMenu.audioSource.Play();
             }

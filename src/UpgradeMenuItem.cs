@@ -3,8 +3,8 @@
  * the upgrade's action when clicked. Setting data fills the labels, and refresh then chooses
  * between a price display and a reward display. callAction dispatches by upgrade type to a video
  * ad, an app rating, a friend invite, a fan page visit or a store purchase. The free actions end
- * in payoutReward, which adds the reward to the player's inventory, while the invite cooldown and
- * the fan flag persist in PlayerPrefs across sessions.
+ * in payoutReward, which adds the reward to the player's inventory and saves the profile, while
+ * the invite cooldown and the fan flag persist in PlayerPrefs across sessions.
  */
 using UnityEngine;
 using UnityEngine.UI;
@@ -244,6 +244,7 @@ public class UpgradeMenuItem : MonoBehaviour {
 			Debug.Log("Reward paid: " + _data.reward.type);
 
 			Game.get().player.inventory.addItemUnits(_data.reward.type, _data.reward.units);
+			Game.get().updatePlayer();
 			Game.get().showHint(__.l("MSG_UPGRADE_FREE_COINS_EARNED"), 2f);
 			Game.get().logAnalyticsEventParams(Game.TrackedEvents.Reward_Earned, new string[] { "type", _data.type.ToString()});
 			// The sound plays only for coin rewards, and only when an audio component exists.
