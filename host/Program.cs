@@ -57,12 +57,6 @@ public static class Host
 	public static void start(HostOptions o)
 	{
 		options = o;
-		// A start is a new process: the game's static flags, handlers and object references begin empty.
-		foreach (var t in typeof(Game).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
-			foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
-				if (!f.IsLiteral && !f.IsInitOnly && (f.FieldType == typeof(bool) || typeof(Delegate).IsAssignableFrom(f.FieldType) || typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)))
-					f.SetValue(null, f.FieldType == typeof(bool) ? (object)false : null);
-		Engine.reset();
 		Application.isEditor = o.editor;
 		Application.platform = o.editor ? RuntimePlatform.LinuxEditor : RuntimePlatform.LinuxPlayer;
 		Application.dataPath = o.dataPath ?? repositoryPath();

@@ -8,16 +8,7 @@ using Xunit;
 public class LevelTests
 {
 	static Level level { get { return Game.get().level; } }
-	static int coins { get { return Game.get().player.inventory.getItem(Items.Coins).units; } }
 	static string l(string key) { return __.l(key); }
-
-	/// <summary>A new player past the terms starts level idx and confirms the intro and its popup.</summary>
-	static void play(int idx)
-	{
-		Play.home();
-		Game.get().startGame(idx);
-		Play.run("wait 5", "click Confirm", "click Confirm", "wait 1");
-	}
 
 	/// <summary>Each filled block: grid coordinates and its pipes' world directions.</summary>
 	static string state()
@@ -50,7 +41,8 @@ public class LevelTests
 	[Fact]
 	public void solvingByDraggingCompletesWithStatsRewardsRankAndContinueLoadsTheNextLevel()
 	{
-		play(1);
+		Play.home();
+		Play.play(1);
 		Game.get().player.inventory.addItemUnits(Items.RewardLevel2, 1);
 		Assert.Contains("text: " + l("TERM_LEVEL") + " 1", Play.run("show"));
 		Play.run("drag 512 384 612 384");
@@ -62,7 +54,7 @@ public class LevelTests
 		var stats = Play.run("show");
 		Assert.Contains("button: Continue", stats);
 		Assert.Contains("text: " + l("MSG_BONUS_COLLECTED"), stats);
-		Assert.Equal(200, coins);
+		Assert.Equal(200, Play.coins);
 		Assert.True(Game.get().player.levelStats(2).completed);
 		var saved = new GameObject("Saved").AddComponent<Player>();
 		Assert.True(saved.levelStats(2).completed);	// the profile was saved
@@ -90,7 +82,8 @@ public class LevelTests
 	[Fact]
 	public void undoTurnsTheLayerBackAndCountsOneMoveFewer()
 	{
-		play(1);
+		Play.home();
+		Play.play(1);
 		string start = state();
 		Play.run("drag 512 384 612 384");
 		string one = state();
@@ -113,7 +106,8 @@ public class LevelTests
 	[Fact]
 	public void movesLimitPausesPlayAndMoreMovesComeFromARewardedVideo()
 	{
-		play(2);
+		Play.home();
+		Play.play(2);
 		Assert.Contains("text: 4", Play.run("show"));
 		for (int i = 0; i < 4; i++) Play.run("drag 389 455 489 455");
 		Assert.True(level.movesInfoMenu.activeSelf);
@@ -131,10 +125,11 @@ public class LevelTests
 	[Fact]
 	public void theSolutionCostsCoinsAndTheSolverStepsTheShuffleBackInReverse()
 	{
-		play(1);
+		Play.home();
+		Play.play(1);
 		Assert.Contains("text: 100", Play.run("click Hints", "show"));
 		Play.run("click UnlockSolution", "show");
-		Assert.Equal(0, coins);
+		Assert.Equal(0, Play.coins);
 		Assert.Contains("text: " + l("TERM_STEPS") + " 0/2", Play.run("show"));
 		string shuffled = state();
 
@@ -159,24 +154,26 @@ public class LevelTests
 	[Fact]
 	public void tooFewCoinsOpenTheShopAndUpgradeSolutionsUnlocksEverySolution()
 	{
-		play(2);
+		Play.home();
+		Play.play(2);
 		Play.run("click Hints", "show");
 		var shown = Play.run("click UnlockSolution", "show");
 		Assert.Contains("text: " + l("MSG_INSUFFICIENT_FUNDS"), shown);
 		Assert.Contains("button: TabFree", shown);
-		Assert.Equal(100, coins);
+		Assert.Equal(100, Play.coins);
 		Assert.False(GameObject.Find("Solver") != null && GameObject.Find("Solver").activeInHierarchy);
 
 		Game.get().player.inventory.addItemUnits(Items.UpgradeSolutions, 1);
 		Play.run("click Close", "click CloseHints", "click Hints");
 		Assert.Contains("text: " + l("TERM_STEPS") + " 0/3", Play.run("show"));
-		Assert.Equal(100, coins);
+		Assert.Equal(100, Play.coins);
 	}
 
 	[Fact]
 	public void pauseMenuTogglesMusicAndSoundsRestartsAndQuits()
 	{
-		play(1);
+		Play.home();
+		Play.play(1);
 		Play.run("drag 512 384 612 384", "click Pause");
 		Assert.True(level.isPaused);
 		Assert.Contains("button: Music [" + l("TERM_MUSIC") + " " + l("TERM_ON") + "]", Play.run("show"));
@@ -245,10 +242,14 @@ public class LevelTests
 	[Fact]
 	public void campaignMusicFadesInMovesToTheNextTrackAndPausesWithTheLevel()
 	{
-		play(1);
+		Play.home();
+		Play.play(1);
 		var music = level.GetComponent<MusicPlayer>();
 		Assert.Equal("Campaign2Track1", level.audioMusic.clip.name);
 		Assert.True(level.audioMusic.isPlaying);
+		Game.get().openUpgradesMenu(0);
+		Play.run("click Watch a short video and earn coins.", "wait 1", "click Close");
+		Assert.False(Game.get().mainMenu.audioSource.isPlaying);	// only the level's music plays in a level
 		Play.run("click Pause");
 		Assert.True(music.paused);
 		Assert.False(level.audioMusic.isPlaying);
@@ -293,7 +294,8 @@ public class LevelTests
 	[Fact]
 	public void dragsSnapToQuarterTurns()
 	{
-		play(1);
+		Play.home();
+		Play.play(1);
 		string start = state();
 		Play.run("drag 389 455 429 455");	// 40 degrees: back to where it was
 		Assert.Equal(0, level.getMovesCount());
@@ -313,7 +315,8 @@ public class LevelTests
 	[Fact]
 	public void pipesAreValidOnlyFacingPipesAndEntranceAndExitOnlyOnTheBoundary()
 	{
-		play(1);
+		Play.home();
+		Play.play(1);
 		Block a = level.blockForCoordinates(0, 0, 0), b = level.blockForCoordinates(1, 0, 0);
 		Block side = level.blockForCoordinates(-1, 0, 0), below = level.blockForCoordinates(1, 0, -1), top = level.blockForCoordinates(0, 2, 1);
 		System.Action<Block, int[]> pipes = (x, d) => x.load(new Block.BlockData { x = x.x, y = x.y, z = x.z, connections = Enumerable.Range(0, 6).Select(i => d.Contains(i)).ToArray() });
@@ -344,7 +347,8 @@ public class LevelTests
 	[Fact]
 	public void theMovesLimitIsNeverBelowTheShufflesLength()
 	{
-		play(2);
+		Play.home();
+		Play.play(2);
 		level.data.movesLimit = 1;
 		Play.run("click Pause", "click Restart", "wait 1", "click Confirm", "click Confirm", "wait 1");
 		Assert.Equal(3, level.getMovesLimit());
@@ -354,7 +358,8 @@ public class LevelTests
 	[Fact]
 	public void theTimeLabelShowsHoursPastAnHour()
 	{
-		play(1);
+		Play.home();
+		Play.play(1);
 		for (int i = 0; i < 100 && level.runtime < 3725; i++) {
 			Time.timeScale = 100;	// the clock runs fast (an ad on the way sets it back)
 			Play.run("wait 1");

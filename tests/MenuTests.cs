@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Analytics;
@@ -16,36 +15,17 @@ public class MenuTests
 	static Campaign.CampaignData campaign(int i) { return Game.get().campaigns[i]; }
 	static void complete(int c, params int[] levels) { foreach (int i in levels) campaign(c).levels[i].playerStats.completed = true; }
 
-	static int freePort()
-	{
-		var t = new TcpListener(IPAddress.Loopback, 0);
-		t.Start();
-		int port = ((IPEndPoint)t.LocalEndpoint).Port;
-		t.Stop();
-		return port;
-	}
-
-	/// <summary>A new player accepts the terms with the registration stand-in answering the given client version.</summary>
-	static void registered(int payload, bool fresh = true)
-	{
-		int port = freePort();
-		var server = new RegistrationServer(port, payload);
-		server.start();
-		try { Play.start(false, fresh: fresh, registration: "http://127.0.0.1:" + port + "/register"); Play.run("click Accept", "wait 3"); }
-		finally { server.stop(); }
-	}
-
 	[Fact]
 	public void registrationStoresClientIdAndVersionAndRefreshesFeatures()
 	{
-		registered((int)GameManager.ClientVersion.Incentivized);
+		Play.online(GameManager.ClientVersion.Incentivized);
 		string id = GameManager.clientID;
 		Assert.StartsWith("client-", id);
 		Assert.Equal(GameManager.ClientVersion.Incentivized, GameManager.clientVersion);
 		Assert.NotNull(Host.find<Button>("FreeCoins"));
 		Assert.Null(Host.find<Button>("MoreApps"));
 
-		registered((int)GameManager.ClientVersion.Standard, fresh: false);
+		Play.online(GameManager.ClientVersion.Standard, fresh: false);
 		Assert.Equal(id, GameManager.clientID);
 		Assert.Null(Host.find<Button>("FreeCoins"));
 	}
@@ -53,7 +33,7 @@ public class MenuTests
 	[Fact]
 	public void registrationAnswerThatIsNoJsonStoresNothing()
 	{
-		int port = freePort();
+		int port = Play.freePort();
 		using var listener = new HttpListener();
 		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		listener.Start();
@@ -72,7 +52,7 @@ public class MenuTests
 	[Fact]
 	public void moreAppsShowsForIncentivizedPlusAndOpensTheAppWall()
 	{
-		registered((int)GameManager.ClientVersion.IncentivizedPlus);
+		Play.online(GameManager.ClientVersion.IncentivizedPlus);
 		Assert.NotNull(Host.find<Button>("MoreApps"));
 		AdManager.didShowAd = false;
 		Play.run("click MoreApps");
@@ -232,6 +212,15 @@ public class MenuTests
 			Assert.Equal(minutes > 15 ? 2 : 1, PlayerPrefs.GetInt("LAUNCH_COUNT", 0));
 		}
 		Assert.Equal(2, Flurry.Instance.events.Count(e => e.name == "App_Launched"));
+
+		// In a level it counts too, but the menu stays hidden and silent behind the level.
+		Play.play(1);
+		Engine.broadcast("OnApplicationFocus", false);
+		lastOpen.SetValue(Game.get(), (double)lastOpen.GetValue(Game.get()) - 16 * 60);
+		Engine.broadcast("OnApplicationFocus", true);
+		Assert.Equal(3, PlayerPrefs.GetInt("LAUNCH_COUNT", 0));
+		Assert.NotEqual("Home", Game.get().mainMenu.currentScreen);
+		Assert.False(Game.get().mainMenu.audioSource.isPlaying);
 	}
 
 	[Fact]

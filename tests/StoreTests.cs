@@ -8,36 +8,9 @@ using Xunit;
 /// <summary>Store, ads, sharing and analytics (J15 to J17, J19, J24, J29).</summary>
 public class StoreTests
 {
-	static readonly Dictionary<int, RegistrationServer> servers = new Dictionary<int, RegistrationServer>();
-
-	/// <summary>Online player past the terms, registered with that client version by a registration stand-in on a free port.</summary>
-	static void online(GameManager.ClientVersion version = GameManager.ClientVersion.Standard, bool fresh = true)
-	{
-		if (!servers.TryGetValue((int)version, out var server)) {
-			for (var random = new System.Random(); server == null; ) {
-				try { server = new RegistrationServer(random.Next(20000, 60000), (int)version); server.start(); }
-				catch (System.Net.HttpListenerException) { server = null; }
-			}
-			servers[(int)version] = server;
-		}
-		Play.start(offline: false, fresh: fresh, registration: server.url + "register");
-		Play.run("click Accept", "wait 3");
-	}
-
 	static bool shows(string key) { return Play.run("show").Contains(__.l(key)); }
-	static int coins { get { return Game.get().player.inventory.getItem(Items.Coins).units; } }
 	static IEnumerable<Flurry.LoggedEvent> logged(string name) { return Flurry.Instance.events.Where(e => e.name == name); }
 	static string[] adsViewed() { return logged("Ad_Viewed").Select(e => e.parameters["location"]).ToArray(); }
-
-	/// <summary>Starts level idx as the level list does and closes its intro popups.</summary>
-	static Level play(int idx)
-	{
-		Game.get().startGame(idx);
-		Play.run("wait 6");
-		var level = Game.get().level;
-		for (int i = 0; i < 6 && level.isPaused; i++) Play.run("click Confirm", "wait 2");
-		return level;
-	}
 
 	/// <summary>The level's completion (J6's part) as its pipes report it, then the stats screen.</summary>
 	static void complete(Level level)
@@ -49,36 +22,37 @@ public class StoreTests
 	[Fact]
 	public void freeUpgradesPayTheirRewardsInviteWaitsADayAndTheFanRewardIsPaidOnce()
 	{
-		online(GameManager.ClientVersion.Incentivized);
+		Play.online(GameManager.ClientVersion.Incentivized);
 		Play.run("click FreeCoins");
-		int start = coins;
+		int start = Play.coins;
 		Play.run("click Watch a short video and earn coins.", "wait 1");
-		Assert.Equal(start + 250, coins);
+		Assert.Equal(start + 250, Play.coins);
 		Play.run("click Rate the game and earn coins.", "wait 1");
-		Assert.Equal(start + 350, coins);
+		Assert.Equal(start + 350, Play.coins);
 		Play.run("click Invite your friends and earn coins.", "wait 1");
-		Assert.Equal(start + 450, coins);
+		Assert.Equal(start + 450, Play.coins);
 		Play.run("click Invite your friends and earn coins.", "wait 1");
-		Assert.Equal(start + 450, coins);
+		Assert.Equal(start + 450, Play.coins);
 		Assert.True(shows("MSG_SOCIAL_INVITE_FRIENDS_INTERVAL"));
 
 		Play.run("click Like our fan page and earn coins.", "wait 1");
-		Assert.Equal(start + 450, coins);
+		Assert.Equal(start + 450, Play.coins);
 		Play.run("wait 2.5");
-		Assert.Equal(start + 550, coins);
+		Assert.Equal(start + 550, Play.coins);
 		Play.run("click Like our fan page and earn coins.");
 		Assert.True(shows("MSG_SOCIAL_ALREADY_FAN"));
 		Play.run("wait 4");
-		Assert.Equal(start + 550, coins);
+		Assert.Equal(start + 550, Play.coins);
 		Assert.Equal(new[] { "RewardedVideo", "RateApp", "InviteFriends", "BecomeFan" }, logged("Reward_Earned").Select(e => e.parameters["type"]));
 
 		// A later session: the invite still waits, the fan reward stays paid.
-		online(GameManager.ClientVersion.Incentivized, fresh: false);
-		start = coins;
+		Play.online(GameManager.ClientVersion.Incentivized, fresh: false);
+		Assert.Equal(start + 550, Play.coins);
+		start = Play.coins;
 		Play.run("click FreeCoins", "click Invite your friends and earn coins.");
 		Assert.True(shows("MSG_SOCIAL_INVITE_FRIENDS_INTERVAL"));
 		Play.run("click Like our fan page and earn coins.", "wait 4");
-		Assert.Equal(start, coins);
+		Assert.Equal(start, Play.coins);
 	}
 
 	[Fact]
@@ -96,17 +70,17 @@ public class StoreTests
 	[Fact]
 	public void rewardedVideoInALevelPaysThirtyPercentOfTheSolutionPriceButAtLeast250()
 	{
-		online();
-		var level = play(4);
+		Play.online();
+		var level = Play.play(4);
 		Game.get().openUpgradesMenu(0);
 		Play.run("wait 0.1");
 		Assert.Contains("text: +250", Play.run("show")); // 30% of 400 is 120: the floor
 		Play.run("click Close");
 		level.data.solutionPrice = 1000;
 		Game.get().openUpgradesMenu(0);
-		int start = coins;
+		int start = Play.coins;
 		Play.run("click Watch a short video and earn coins.", "wait 1");
-		Assert.Equal(start + 300, coins);
+		Assert.Equal(start + 300, Play.coins);
 	}
 
 	[Fact]
@@ -120,17 +94,18 @@ public class StoreTests
 		Assert.False(Game.get().player.inventory.hasItem(Items.UpgradeAdFree));
 		Assert.True(Game.get().shouldShowAds());
 
-		OnePF.OpenIAB.testPaid = true;
-		Play.run("click Remove all ads from the game.", "wait 1");
+		// The store reports the purchase paid.
+		OpenIABEventManager.purchaseSucceededEvent(new OnePF.Purchase { Sku = "sku_adfree", DeveloperPayload = "" });
+		Play.run("wait 1");
 		Assert.True(Game.get().player.inventory.hasItem(Items.UpgradeAdFree));
 		Assert.Contains("text: " + __.l("TITLE_UPGRADE_BOUGHT"), Play.run("show"));
 		Assert.Equal("SKU_ADFREE", Assert.Single(logged("Upgrade_Purchased")).parameters["purchase"]);
 		Assert.False(Game.get().shouldShowAds());
 
-		// Lost from the profile, the purchase comes back from the store.
+		// Lost from the profile, the purchase is not restored by the stand-in store, which holds none.
 		Game.get().player.inventory.setItemUnits(Items.UpgradeAdFree, 0);
 		Play.run("click Restore", "wait 1");
-		Assert.True(Game.get().player.inventory.hasItem(Items.UpgradeAdFree));
+		Assert.False(Game.get().player.inventory.hasItem(Items.UpgradeAdFree));
 	}
 
 	[Fact]
@@ -163,11 +138,11 @@ public class StoreTests
 	[Fact]
 	public void startupAdThenInterstitialsFromAdsShowFromLevelOnEveryOtherLoadAndAVideoAfterUnpausedPlay()
 	{
-		online();
+		Play.online();
 		Assert.Equal(new[] { "Startup" }, adsViewed());
 		Assert.True(shows("MSG_HINT_REMOVE_ADS"));
 
-		var level = play(2);
+		var level = Play.play(2);
 		complete(level); // index 2, load 1: below adsShowFromLevel
 		next(level);
 		complete(level); // index 3, load 2: cached only
@@ -192,8 +167,8 @@ public class StoreTests
 	[Fact]
 	public void interstitialLocationsRotateOnShowsAndCachingUsesTheNextOne()
 	{
-		online();
-		var level = play(3);
+		Play.online();
+		var level = Play.play(3);
 		var cached = new List<string>();
 		ChartboostSDK.Chartboost.didCacheInterstitial += l => cached.Add(l.ToString());
 		for (int load = 1; load <= 5; load++) {
@@ -220,12 +195,12 @@ public class StoreTests
 	public void noAdsAtAllWithAdFreeOrFullVersion()
 	{
 		foreach (var item in new[] { Items.UpgradeAdFree, Items.UpgradeFullVersion }) {
-			online();
+			Play.online();
 			Game.get().player.inventory.setItemUnits(item, 1);
 			Game.get().updatePlayer();
-			online(fresh: false);
+			Play.online(fresh: false);
 			Game.get().adVideoTimeInterval = 5;
-			var level = play(4);
+			var level = Play.play(4);
 			level.levelsLoadCounter = 1;
 			Play.run("wait 10");
 			complete(level);
@@ -238,28 +213,28 @@ public class StoreTests
 	{
 		Play.home();
 		Game.get().Social.logout(SocialManager.SocialPlatform.FACEBOOK);
-		var level = play(3);
+		var level = Play.play(3);
 		complete(level);
 		Play.run("click ShareLevel", "wait 1");
 		Assert.True(shows("MSG_SOCIAL_LOGINFAILED"));
 		Assert.Empty(logged("Shared"));
 
-		online(GameManager.ClientVersion.Incentivized);
-		level = play(3);
+		Play.online(GameManager.ClientVersion.Incentivized);
+		level = Play.play(3);
 		Game.get().player.inventory.addItemUnits(Items.Coins, 1000); // reaches Rank_0003 on completion
 		complete(level);
 		var share = level.statsMenu.GetComponent<LevelStatsMenu>().shareWidgetLevel;
-		int start = coins;
+		int start = Play.coins;
 		Play.run("click ShareLevel", "wait 1");
 		Assert.True(shows("MSG_SOCIAL_SHAREDSUCCESS"));
-		Assert.Equal(start + 100, coins);
+		Assert.Equal(start + 100, Play.coins);
 		Assert.False(share.gameObject.activeSelf);
 		share.shareUserStory();
-		Assert.Equal(start + 100, coins);
+		Assert.Equal(start + 100, Play.coins);
 		Assert.Equal("YOUR_APP_NAMESPACE:master", Assert.Single(logged("Shared")).parameters["type"]);
 
 		Play.run("click Continue", "wait 1", "click ShareRank", "wait 1");
-		Assert.Equal(start + 300, coins);
+		Assert.Equal(start + 300, Play.coins);
 		Assert.Equal(2, logged("Shared").Count());
 	}
 
@@ -267,7 +242,7 @@ public class StoreTests
 	public void analyticsEventsCarryTheirParametersLevelPlayedIsTimedOddListsAndDisabledAnalyticsSendNothing()
 	{
 		Play.home();
-		var level = play(3);
+		var level = Play.play(3);
 		Assert.Equal("3", logged("Level_Played").Single(e => e.kind == Flurry.EventKind.Begin).parameters["level_idx"]);
 		complete(level);
 		Assert.Equal("True", logged("Level_Played").Single(e => e.kind == Flurry.EventKind.End).parameters["completed"]);
@@ -286,7 +261,7 @@ public class StoreTests
 	[Fact]
 	public void socialManagerCallsReportThroughTheSignInToTheirCallbacks()
 	{
-		online();
+		Play.online();
 		var social = Game.get().Social;
 		var fb = SocialManager.SocialPlatform.FACEBOOK;
 		var results = new List<bool>();

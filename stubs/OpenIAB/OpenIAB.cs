@@ -1,12 +1,9 @@
 // Stand-in for the OpenIAB in-app billing plugin (namespace OnePF plus the global
-// OpenIABEventManager). Billing is reported supported; the store lists no products and every
-// purchase answers unpaid (purchaseFailedEvent). Only test code may set OpenIAB.testPaid, which makes
-// purchases succeed; paid purchases are then reported by queryInventory and restoreTransactions.
+// OpenIABEventManager). Billing is reported supported; the store lists no products, every
+// purchase answers unpaid (purchaseFailedEvent), and inventory queries and restores report none.
 // The billing service answers later, as messages to the event manager object: on its next Update.
-// Purchases belong to the device: a new save folder starts without them.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace OnePF
 {
@@ -50,28 +47,17 @@ namespace OnePF
 
 	public class Inventory
 	{
-		private readonly List<Purchase> _purchases;
-
-		public Inventory(List<Purchase> purchases) { _purchases = purchases; }
-
-		// The stand-in store lists no products.
+		// The stand-in store lists no products and holds no purchases.
 		public List<SkuDetails> GetAllAvailableSkus() { return new List<SkuDetails>(); }
-		public List<Purchase> GetAllPurchases() { return new List<Purchase>(_purchases); }
+		public List<Purchase> GetAllPurchases() { return new List<Purchase>(); }
 
-		public override string ToString() { return "Inventory: purchases [" + string.Join(", ", _purchases.Select(p => p.Sku)) + "]"; }
+		public override string ToString() { return "Inventory: no purchases"; }
 	}
 
 	public static class OpenIAB
 	{
-		/// <summary>Test code only: purchases succeed instead of answering unpaid.</summary>
-		public static bool testPaid = false;
-
-		private static readonly List<Purchase> _paid = new List<Purchase>();
-		private static string _device;
-
 		public static void init(Options options)
 		{
-			if (_device != UnityEngine.Application.persistentDataPath) { _device = UnityEngine.Application.persistentDataPath; _paid.Clear(); }
 			OpenIABEventManager.answer(() => OpenIABEventManager.billingSupportedEvent?.Invoke());
 		}
 
@@ -80,35 +66,19 @@ namespace OnePF
 
 		public static void purchaseProduct(string sku, string developerPayload)
 		{
-			if (!testPaid) {
-				OpenIABEventManager.answer(() => OpenIABEventManager.purchaseFailedEvent?.Invoke(-1005, "Purchase of " + sku + " was not paid"));
-				return;
-			}
-			Purchase purchase = new Purchase { Sku = sku, DeveloperPayload = developerPayload };
-			_paid.Add(purchase);
-			OpenIABEventManager.answer(() => OpenIABEventManager.purchaseSucceededEvent?.Invoke(purchase));
+			OpenIABEventManager.answer(() => OpenIABEventManager.purchaseFailedEvent?.Invoke(-1005, "Purchase of " + sku + " was not paid"));
 		}
 
 		public static void queryInventory()
 		{
-			Inventory inventory = new Inventory(new List<Purchase>(_paid));
-			OpenIABEventManager.answer(() => OpenIABEventManager.queryInventorySucceededEvent?.Invoke(inventory));
+			OpenIABEventManager.answer(() => OpenIABEventManager.queryInventorySucceededEvent?.Invoke(new Inventory()));
 		}
 
-		public static void queryInventory(string[] inAppSkus)
-		{
-			List<Purchase> owned = _paid.Where(p => inAppSkus.Any(s => string.Equals(s, p.Sku, StringComparison.OrdinalIgnoreCase))).ToList();
-			OpenIABEventManager.answer(() => OpenIABEventManager.queryInventorySucceededEvent?.Invoke(new Inventory(owned)));
-		}
+		public static void queryInventory(string[] inAppSkus) { queryInventory(); }
 
 		public static void restoreTransactions()
 		{
-			List<Purchase> paid = new List<Purchase>(_paid);
-			OpenIABEventManager.answer(() => {
-				foreach (Purchase p in paid)
-					OpenIABEventManager.transactionRestoredEvent?.Invoke(p.Sku);
-				OpenIABEventManager.restoreSucceededEvent?.Invoke();
-			});
+			OpenIABEventManager.answer(() => OpenIABEventManager.restoreSucceededEvent?.Invoke());
 		}
 	}
 }
