@@ -35,6 +35,7 @@ public static class LevelScene
 
 		var levelGo = Ui.obj("Level");
 		var level = Ui.add<Level>(levelGo);
+		level.showGridNumbers = Application.isEditor;	// in the editor each block's meta text shows its grid number
 		var editor = Ui.add<LevelEditor>(levelGo);
 		var solver = Ui.add<PuzzleSolver>(levelGo);
 		var music = Ui.add<MusicPlayer>(levelGo);
@@ -152,7 +153,8 @@ public static class LevelScene
 		bubble.visibleArea = area;
 		bubble.textComponent = Ui.text(area, "Text");
 		bubble.textComponent.fontSize = 40;
-		bubble.textComponent.rectTransform.sizeDelta = new Vector2(500, 160);
+		var textArea = bubble.textComponent.rectTransform;	// stretched over its viewport, as the prefab lays it out
+		textArea.anchorMin = new Vector2(0, 0); textArea.anchorMax = new Vector2(1, 1); textArea.sizeDelta = new Vector2(0, 0);
 		bubble.buttonScrollUp = Ui.button(bubble.transform, "ScrollUp", bubble, "scrollUp");
 		bubble.buttonScrollDown = Ui.button(bubble.transform, "ScrollDown", bubble, "scrollDown");
 		Ui.button(bubble.transform, "Confirm", guide, "confirm", null, "OK");

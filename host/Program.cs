@@ -112,8 +112,13 @@ public static class Host
 		}
 	}
 
-	/// <summary>Active and enabled; a selectable also needs its graphic shown to take clicks.</summary>
-	static bool visible(Component c) { return c && c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled) && (!(c is Selectable s) || s.image == null || s.image.enabled); }
+	/// <summary>Active and enabled, under no disabled Canvas; a selectable also needs its graphic shown to take clicks.</summary>
+	static bool visible(Component c)
+	{
+		if (!(c && c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled) && (!(c is Selectable s) || s.image == null || s.image.enabled))) return false;
+		for (var p = c.transform; p != null; p = p.parent) if (p.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled) return false;
+		return true;
+	}
 
 	/// <summary>The active component of that object name, or of a button whose label reads so.</summary>
 	public static T find<T>(string name) where T : Component
@@ -152,7 +157,7 @@ public static class Host
 		Engine.run(1f);
 	}
 
-	/// <summary>What the screen holds: texts, buttons and the objects that take mouse clicks.</summary>
+	/// <summary>What the screen holds: texts, buttons, images with their sprites, inputs and the objects that take mouse clicks.</summary>
 	public static string show()
 	{
 		var s = new StringBuilder();
@@ -160,6 +165,8 @@ public static class Host
 			if (visible(t) && !string.IsNullOrEmpty(t.text) && t.GetComponentInParentButton() == null) s.AppendLine("text: " + t.text.Replace("\n", " / "));
 		foreach (Button b in UnityEngine.Object.FindObjectsOfType(typeof(Button)))
 			if (visible(b)) s.AppendLine("button: " + b.name + (label(b) is string l && l != "" ? " [" + l + "]" : ""));
+		foreach (Image i in UnityEngine.Object.FindObjectsOfType(typeof(Image)))
+			if (visible(i) && i.sprite != null) s.AppendLine("image: " + i.name + (i.GetComponentInParentButton() is Button b && label(b) is string l && l != "" ? " [" + l + "]" : "") + " = " + i.sprite.name);
 		foreach (Slider sl in UnityEngine.Object.FindObjectsOfType(typeof(Slider)))
 			if (visible(sl)) s.AppendLine("slider: " + sl.name + " = " + sl.value);
 		foreach (Toggle tg in UnityEngine.Object.FindObjectsOfType(typeof(Toggle)))
@@ -176,7 +183,7 @@ public static class Host
 		return s.ToString();
 	}
 
-	static Button GetComponentInParentButton(this Text t)
+	static Button GetComponentInParentButton(this Component t)
 	{
 		for (var p = t.transform.parent; p != null; p = p.parent) if (p.GetComponent<Button>() != null) return p.GetComponent<Button>();
 		return null;
