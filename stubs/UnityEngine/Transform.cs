@@ -47,7 +47,6 @@ namespace UnityEngine
 		}
 		public Transform root { get { return _parent == null ? this : _parent.root; } }
 		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int i) { return children[i]; }
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 		public Transform Find(string name) {
 			foreach (var c in children) if (c.name == name) return c;
@@ -68,18 +67,12 @@ namespace UnityEngine
 			get { return _parent == null ? localRotation : _parent.rotation * localRotation; }
 			set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
-		public Vector3 right { get { return rotation * Vector3.right; } }
 
 		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 		public Vector3 InverseTransformPoint(Vector3 p) {
 			Vector3 l = Quaternion.Inverse(rotation) * (p - position), s = lossyScale;
 			return new Vector3(l.x / s.x, l.y / s.y, l.z / s.z);
 		}
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
 		public void Rotate(Vector3 euler, Space relativeTo = Space.Self) {
@@ -88,10 +81,6 @@ namespace UnityEngine
 			else rotation = q * rotation;
 		}
 		public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) { Rotate(new Vector3(x, y, z), relativeTo); }
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) {
-			if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-			else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-		}
 		public void RotateAround(Vector3 point, Vector3 axis, float angle) {
 			Quaternion q = Quaternion.AngleAxis(angle, axis);
 			position = point + q * (position - point);
@@ -102,14 +91,12 @@ namespace UnityEngine
 			Vector3 d = worldPosition - position;
 			if (d.sqrMagnitude > 0) rotation = Quaternion.LookRotation(d, worldUp);
 		}
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
 		public void Translate(Vector3 v, Space relativeTo = Space.Self) { position += relativeTo == Space.Self ? rotation * v : v; }
 		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
 		/// <summary>Searches this object and its children depth first; only active objects unless includeInactive.</summary>
 		public new T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
-		public new Component GetComponentInChildren(Type t) { return selfAndDescendants().Where(d => d.gameObject.activeInHierarchy).Select(d => d.gameObject.GetComponent(t)).FirstOrDefault(c => c != null); }
-		public new T[] GetComponentsInChildren<T>(bool includeInactive = false) {
+		public Component GetComponentInChildren(Type t) { return selfAndDescendants().Where(d => d.gameObject.activeInHierarchy).Select(d => d.gameObject.GetComponent(t)).FirstOrDefault(c => c != null); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
 			return selfAndDescendants().Where(d => includeInactive || d.gameObject.activeInHierarchy).SelectMany(d => d.gameObject.components.Where(c => !c.destroyed).OfType<T>()).ToArray();
 		}
 	}
