@@ -72,7 +72,6 @@ namespace UnityEngine
 		internal List<Component> components = new List<Component>();
 		internal bool activeSelfFlag = true, keep, wasActive;
 		public string tag = "Untagged";
-		public int layer;
 
 		public GameObject() : this("New Game Object") {}
 		public GameObject(string name) : this(name, new Type[0]) {}
@@ -88,7 +87,6 @@ namespace UnityEngine
 			Engine.addComponent(this, rect ? typeof(RectTransform) : typeof(Transform));
 		}
 		public Transform transform { get { return (Transform)components[0]; } }
-		public GameObject gameObject { get { return this; } }
 		internal bool dying { get { return pendingDestroy || transform.parent != null && transform.parent.gameObject.dying; } }
 		public bool activeSelf { get { return activeSelfFlag; } }
 		public bool activeInHierarchy { get { return activeSelfFlag && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
@@ -102,10 +100,8 @@ namespace UnityEngine
 		public Component GetComponent(Type t) { return components.FirstOrDefault(c => t.IsInstanceOfType(c) && !c.destroyed); }
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
-		public Component GetComponentInChildren(Type t) { return transform.GetComponentInChildren(t); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
 		public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Engine.send(this, method, value); }
-		public void SendMessage(string method, SendMessageOptions options) { Engine.send(this, method, null); }
 		public static GameObject Find(string name) {
 			foreach (var go in Engine.allObjects()) if (go.name == name && go.activeInHierarchy && !go.dying) return go;
 			return null;
@@ -121,17 +117,10 @@ namespace UnityEngine
 		public Transform transform { get { return go.transform; } }
 		public override string name { get { return go.name; } set { go.name = value; } }
 		public string tag { get { return go.tag; } set { go.tag = value; } }
-		public Component GetComponent(Type t) { return go.GetComponent(t); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 		public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
-		public Component GetComponentInChildren(Type t) { return transform.GetComponentInChildren(t); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
 		public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(method, value); }
-		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
-		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 		internal virtual bool isEnabled { get { return true; } }
 	}
 
@@ -146,7 +135,6 @@ namespace UnityEngine
 			}
 		}
 		internal override bool isEnabled { get { return enabledFlag; } }
-		public bool isActiveAndEnabled { get { return enabledFlag && go.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -156,23 +144,14 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(string method, object value = null) {
 			var m = Engine.method(GetType(), method);
 			var e = (IEnumerator)Engine.call(this, m, value);
-			var c = Engine.start(this, e);
-			c.methodName = method;
-			return c;
+			return Engine.start(this, e);
 		}
 		public void StopCoroutine(IEnumerator routine) { foreach (var r in routines.ToArray()) if (r.root == routine) r.stop(); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.routine.stop(); }
-		public void StopCoroutine(string method) { foreach (var r in routines.ToArray()) if (r.handle.methodName == method) r.stop(); }
-		public void StopAllCoroutines() { foreach (var r in routines.ToArray()) r.stop(); }
-		public void Invoke(string method, float time) { Engine.start(this, Engine.invokeLater(this, method, time)).methodName = "Invoke:" + method; }
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction {}
 	public class Coroutine : YieldInstruction
 	{
-		internal Engine.Routine routine;
-		internal string methodName;
 		internal bool done;
 	}
 	public class WaitForSeconds : YieldInstruction
@@ -185,9 +164,8 @@ namespace UnityEngine
 	public enum Space { World, Self }
 
 	[AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute {}
-	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute {}
-	[AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() {} public TextAreaAttribute(int min, int max) {} }
-	[AttributeUsage(AttributeTargets.Field)] public class MultilineAttribute : Attribute { public MultilineAttribute() {} public MultilineAttribute(int lines) {} }
+	[AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() {} }
+	[AttributeUsage(AttributeTargets.Field)] public class MultilineAttribute : Attribute { public MultilineAttribute() {} }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) {} }
 
 	/// <summary>The host's side of the engine: scenes, frames, time and the pending work of a frame.</summary>
@@ -203,14 +181,13 @@ namespace UnityEngine
 		/// <summary>Keeps an object across scene loads (a prefab holder of the host, say).</summary>
 		public static void keep(GameObject go) { go.keep = true; }
 		public static float frameTime = 1f / 30f;
-		public static string loadedScene;
 
 		public static void registerScene(string name, Action build) { scenes[name] = build; }
 		/// <summary>Drops every object and pending work: a fresh engine, as at a new start of the program.</summary>
 		public static void reset() {
 			foreach (var go in allObjects().ToList()) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
-			roots.Clear(); destroyQueue.Clear(); startQueue.Clear(); routines.Clear(); pendingScene = null; loadedScene = null;
-			Time.time = 0; Time.timeScale = 1; Time.deltaTime = 0; Time.frameCount = 0;
+			roots.Clear(); destroyQueue.Clear(); startQueue.Clear(); routines.Clear(); pendingScene = null;
+			Time.time = 0; Time.timeScale = 1; Time.deltaTime = 0;
 			Input.reset();
 			PlayerPrefs.cache = null;
 		}
@@ -222,7 +199,6 @@ namespace UnityEngine
 		public static void loadScene(string name, bool levelWasLoaded = false) {
 			foreach (var go in roots.ToArray()) if (!go.keep) Object.Destroy(go);
 			flushDestroys();
-			loadedScene = name;
 			var before = new HashSet<GameObject>(roots);
 			building = true;
 			try { scenes[name](); } finally { building = false; }
@@ -239,7 +215,6 @@ namespace UnityEngine
 		public static void frame() {
 			Time.deltaTime = frameTime * Time.timeScale;
 			Time.time += Time.deltaTime;
-			Time.frameCount++;
 			Input.beginFrame();
 			runStarts();
 			Input.sendMouseEvents();
@@ -398,22 +373,18 @@ namespace UnityEngine
 		}
 		internal static Coroutine start(MonoBehaviour owner, IEnumerator e) {
 			var r = new Routine { owner = owner, root = e };
-			r.handle = new Coroutine { routine = r };
+			r.handle = new Coroutine();
 			r.stack.Push(e);
 			owner.routines.Add(r);
 			routines.Add(r);
 			r.step();
 			return r.handle;
 		}
-		internal static IEnumerator invokeLater(MonoBehaviour b, string name, float time) {
-			if (time > 0) yield return new WaitForSeconds(time);
-			send(b, name, null);
-		}
 
 		// Instantiate
 		internal static GameObject cloneTree(GameObject src, Transform parent, Dictionary<object, object> map) {
 			var go = new GameObject(src.name, src.transform is RectTransform);
-			go.activeSelfFlag = src.activeSelfFlag; go.tag = src.tag; go.layer = src.layer;
+			go.activeSelfFlag = src.activeSelfFlag; go.tag = src.tag;
 			map[src] = go;
 			map[src.transform] = go.transform;
 			go.transform.copyPose(src.transform);
@@ -437,7 +408,7 @@ namespace UnityEngine
 			for (var k = src.GetType(); !bases.Contains(k); k = k.BaseType)
 				foreach (var f in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-					if (!engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+					if (!engine && !f.IsPublic) continue;
 					f.SetValue(dst, cloneValue(f.GetValue(src), map));
 				}
 		}
@@ -466,7 +437,6 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float time, deltaTime, timeScale = 1;
-		public static int frameCount;
 	}
 
 	public static class Debug
@@ -474,15 +444,7 @@ namespace UnityEngine
 		public static bool isDebugBuild { get { return Application.isEditor; } }
 		public static bool quiet;
 		public static void Log(object message) { if (!quiet) Console.WriteLine(message); }
-		public static void Log(object message, Object context) { Log(message); }
-		public static void LogWarning(object message) { Log(message); }
-		public static void LogWarning(object message, Object context) { Log(message); }
-		public static void LogError(object message) { Log(message); }
-		public static void LogError(object message, Object context) { Log(message); }
-		public static void LogException(Exception e) { Log(e); }
-		public static void DrawLine(Vector3 a, Vector3 b) {}
 		public static void DrawLine(Vector3 a, Vector3 b, Color c, float d = 0, bool depth = true) {}
-		public static void DrawRay(Vector3 a, Vector3 dir) {}
 		public static void DrawRay(Vector3 a, Vector3 dir, Color c, float d = 0, bool depth = true) {}
 	}
 }
