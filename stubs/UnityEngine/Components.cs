@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000;
+		public float fieldOfView = 60;
 		public static Camera main { get { return Object.FindObjectsOfType(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera") ?? (Camera)Object.FindObjectOfType(typeof(Camera)); } }
 		float aspect { get { return (float)Screen.width / Screen.height; } }
 		float tanHalf { get { return Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
@@ -28,7 +28,7 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled = true, isTrigger;
+		public bool enabled = true;
 		internal override bool isEnabled { get { return enabled; } }
 		internal virtual bool raycast(Ray ray, out RaycastHit hit) { hit = default(RaycastHit); return false; }
 	}
@@ -79,10 +79,8 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		public Color color = Color.white;
-		public Texture mainTexture;
 		public Vector2 mainTextureOffset;
 		public Material() {}
-		public Material(Material m) { color = m.color; mainTexture = m.mainTexture; name = m.name; }
 		public Dictionary<string, float> floats = new Dictionary<string, float>();
 		public void SetTextureOffset(string prop, Vector2 offset) { mainTextureOffset = offset; }
 		public void SetFloat(string prop, float v) { floats[prop] = v; }
@@ -96,10 +94,9 @@ namespace UnityEngine
 		public Material material { get { return _material ?? sharedMaterial; } set { _material = value; } }
 	}
 	public class MeshRenderer : Renderer {}
-	public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
+	public class SpriteRenderer : Renderer { public Sprite sprite; }
 	public class LineRenderer : Renderer
 	{
-		public bool useWorldSpace = true;
 		public Vector3[] positions = new Vector3[0];
 		public Color startColor, endColor;
 		public float startWidth, endWidth;
@@ -108,47 +105,40 @@ namespace UnityEngine
 		public void SetColors(Color a, Color b) { startColor = a; endColor = b; }
 		public void SetWidth(float a, float b) { startWidth = a; endWidth = b; }
 	}
-	public class TextMesh : Component { public string text = ""; public Color color = Color.white; }
+	public class TextMesh : Component { public string text = ""; }
 	public class ParticleSystem : Component
 	{
 		public bool isPlaying;
-		public int particleCount;
 		public void Play() { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
-		public void Clear() { particleCount = 0; }
-		public void Emit(int count) { particleCount += count; }
 	}
-	public class Light : Behaviour { public float intensity = 1; public Color color = Color.white; }
+	public class Light : Behaviour {}
 	public class Animator : Behaviour
 	{
 		public string state;
 		public Dictionary<string, bool> bools = new Dictionary<string, bool>();
-		public Dictionary<string, float> floats = new Dictionary<string, float>();
 		public void Play(string name) { state = name; }
 		public void SetBool(string name, bool v) { bools[name] = v; }
-		public void SetFloat(string name, float v) { floats[name] = v; }
 	}
 	public class AudioClip : Object
 	{
 		public float length;
-		public AudioClip() {}
 		public AudioClip(string name, float length) { this.name = name; this.length = length; }
 	}
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip, lastOneShot;
 		public float volume = 1, time;
-		public bool loop, mute, playOnAwake;
+		public bool loop, playOnAwake;
 		bool playing;
 		public bool isPlaying { get { return playing; } }
 		public void Play() { playing = clip != null; }
 		public void Pause() { playing = false; }
 		public void Stop() { playing = false; time = 0; }
 		public void PlayOneShot(AudioClip c) { lastOneShot = c; }
-		public void PlayOneShot(AudioClip c, float volume) { lastOneShot = c; }
 	}
 	public class Canvas : Behaviour {}
-	public class CanvasGroup : Component { public float alpha = 1; public bool interactable = true, blocksRaycasts = true; }
+	public class CanvasGroup : Component { public float alpha = 1; }
 	public static class Gizmos
 	{
 		public static Color color;
