@@ -12,12 +12,11 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor, WP8Player, WebGLPlayer }
+	public enum RuntimePlatform { IPhonePlayer, LinuxPlayer, LinuxEditor }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum SystemLanguage { English, German, French, Spanish, Italian, Unknown }
-	public enum KeyCode { None, LeftAlt, RightAlt, LeftShift, Escape }
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public struct Touch { public Vector2 position; public TouchPhase phase; public int fingerId; }
+	public enum SystemLanguage { English, German }
+	public enum KeyCode { LeftAlt }
+	public struct Touch {}
 
 	public static class Application
 	{
@@ -115,7 +114,6 @@ namespace UnityEngine
 			if (file == null) return null;
 			return new TextAsset { name = Path.GetFileName(path), bytes = File.ReadAllBytes(file) };
 		}
-		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 		/// <summary>Every live object of the type, inactive ones too.</summary>
 		public static Object[] FindObjectsOfTypeAll(Type type) {
 			return Engine.allObjects().SelectMany(g => g.components.Cast<Object>().Prepend(g)).Where(o => type.IsInstanceOfType(o) && !o.destroyed).ToArray();
@@ -156,6 +154,5 @@ namespace UnityEngine
 		}
 		/// <summary>Done once answered; never without a network.</summary>
 		public bool isDone { get { return task == null || task.IsCompleted; } }
-		public int time { get { return task != null && task.IsCompletedSuccessfully && task.Result.Status == System.Net.NetworkInformation.IPStatus.Success ? (int)task.Result.RoundtripTime : -1; } }
 	}
 }
