@@ -11,7 +11,6 @@ using UnityEngine.Events;
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
-	public delegate void UnityAction<T>(T arg);
 
 	/// <summary>A listener wired in the scene: a target object and a method by name, with an optional argument.</summary>
 	[Serializable]
@@ -35,7 +34,6 @@ namespace UnityEngine.Events
 		public List<PersistentCall> persistentCalls = new List<PersistentCall>();
 		public void AddPersistentListener(Object target, string method) { persistentCalls.Add(new PersistentCall { target = target, method = method }); }
 		public void AddPersistentListener(Object target, string method, object argument) { persistentCalls.Add(new PersistentCall { target = target, method = method, argument = argument, hasArgument = true }); }
-		public int GetPersistentEventCount() { return persistentCalls.Count; }
 	}
 
 	[Serializable]
@@ -43,8 +41,6 @@ namespace UnityEngine.Events
 	{
 		[NonSerialized] List<UnityAction> listeners = new List<UnityAction>();
 		public void AddListener(UnityAction a) { (listeners ??= new List<UnityAction>()).Add(a); }
-		public void RemoveListener(UnityAction a) { listeners?.Remove(a); }
-		public void RemoveAllListeners() { listeners?.Clear(); }
 		public void Invoke() {
 			foreach (var c in persistentCalls.ToArray()) c.invoke(null);
 			foreach (var a in (listeners ?? new List<UnityAction>()).ToArray()) a();
@@ -54,13 +50,8 @@ namespace UnityEngine.Events
 	[Serializable]
 	public class UnityEvent<T> : UnityEventBase
 	{
-		[NonSerialized] List<UnityAction<T>> listeners = new List<UnityAction<T>>();
-		public void AddListener(UnityAction<T> a) { (listeners ??= new List<UnityAction<T>>()).Add(a); }
-		public void RemoveListener(UnityAction<T> a) { listeners?.Remove(a); }
-		public void RemoveAllListeners() { listeners?.Clear(); }
 		public void Invoke(T arg) {
 			foreach (var c in persistentCalls.ToArray()) c.invoke(arg);
-			foreach (var a in (listeners ?? new List<UnityAction<T>>()).ToArray()) a(arg);
 		}
 	}
 }
@@ -92,11 +83,9 @@ namespace UnityEngine.UI
 	public class Image : MaskableGraphic
 	{
 		public Sprite sprite;
-		public float fillAmount = 1;
 	}
 	public class Selectable : MonoBehaviour
 	{
-		public bool interactable = true;
 		public Graphic targetGraphic;
 		public Image image { get { return targetGraphic as Image ?? GetComponent<Image>(); } set { targetGraphic = value; } }
 	}
