@@ -10,9 +10,9 @@ using System.Linq;
 
 namespace OnePF
 {
-	public enum SearchStrategy { INSTALLER, BEST_FIT, INSTALLER_THEN_BEST_FIT }
+	public enum SearchStrategy { INSTALLER_THEN_BEST_FIT }
 
-	public enum OptionsVerifyMode { VERIFY_EVERYTHING, VERIFY_SKIP, VERIFY_ONLY_KNOWN }
+	public enum OptionsVerifyMode { VERIFY_EVERYTHING }
 
 	public class Options
 	{
