@@ -14,7 +14,7 @@ public class LaunchTests
 
 		Play.run("click Privacy");
 		var canvas = Game.mainCanvas.GetComponent<RectTransform>().sizeDelta;
-		Assert.Contains(Object.FindObjectsOfType(typeof(Hint)).Cast<Hint>(), h => h.name.StartsWith("PrivacyPopup") && h.GetComponent<RectTransform>().sizeDelta == canvas);
+		Assert.Contains(Object.FindObjectsOfType(typeof(Hint)).Cast<Hint>(), h => h.name.StartsWith("PrivacyPopup") && h.GetComponent<RectTransform>().sizeDelta.Equals(canvas));
 		Play.run("click Close", "click Accept");
 
 		Assert.Equal("Home", Game.get().mainMenu.currentScreen);

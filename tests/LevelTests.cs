@@ -161,7 +161,7 @@ public class LevelTests
 		Assert.Contains("text: " + l("MSG_INSUFFICIENT_FUNDS"), shown);
 		Assert.Contains("button: TabFree", shown);
 		Assert.Equal(100, Play.coins);
-		Assert.False(GameObject.Find("Solver") != null && GameObject.Find("Solver").activeInHierarchy);
+		Assert.Null(Host.find<UnityEngine.UI.Button>("SolverClose"));
 
 		Game.get().player.inventory.addItemUnits(Items.UpgradeSolutions, 1);
 		Play.run("click Close", "click CloseHints", "click Hints");

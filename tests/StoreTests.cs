@@ -15,7 +15,7 @@ public class StoreTests
 	/// <summary>The level's completion (J6's part) as its pipes report it, then the stats screen.</summary>
 	static void complete(Level level)
 	{
-		level.SendMessage("OnLevelComplete");
+		level.gameObject.SendMessage("OnLevelComplete");
 		Play.run("wait 3");
 	}
 
@@ -274,7 +274,7 @@ public class StoreTests
 		social.likePage(fb, "page", done);
 		social.shareStatus(fb, "status", done);
 		social.shareFeedStory(fb, "message", "name", "caption", "description", "link", "picture", done);
-		social.sharePicture(fb, new Texture2D(1, 1), "title", "message", done);
+		social.sharePicture(fb, null, "title", "message", done);
 		social.inviteFriends(fb, "message", "title", done);
 		social.openAppRatings((ok, payload) => results.Add(ok));
 		social.logout(fb, (ok, message) => results.Add(ok));

@@ -69,7 +69,7 @@ namespace UnityEngine
 	}
 
 	public class Texture : Object {}
-	public class Texture2D : Texture { public int width, height; public Texture2D(int w, int h) { width = w; height = h; } }
+	public class Texture2D : Texture {}
 	public class Sprite : Object {}
 	public class TextAsset : Object
 	{

@@ -102,10 +102,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
 		public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Engine.send(this, method, value); }
-		public static GameObject Find(string name) {
-			foreach (var go in Engine.allObjects()) if (go.name == name && go.activeInHierarchy && !go.dying) return go;
-			return null;
-		}
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 	}
 
@@ -119,7 +115,6 @@ namespace UnityEngine
 		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 		public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
-		public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(method, value); }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		internal virtual bool isEnabled { get { return true; } }
 	}
