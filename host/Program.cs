@@ -135,6 +135,9 @@ public static class Host
 		return m != null && m.gameObject.activeInHierarchy ? m.text : null;
 	}
 
+	/// <summary>" [label]" when the component has a label, else nothing.</summary>
+	static string labelled(Component c) { return label(c) is string l && l != "" ? " [" + l + "]" : ""; }
+
 	static bool set(string name, string value)
 	{
 		var field = find<InputField>(name);
@@ -164,9 +167,9 @@ public static class Host
 		foreach (Text t in UnityEngine.Object.FindObjectsOfType(typeof(Text)))
 			if (visible(t) && !string.IsNullOrEmpty(t.text) && t.GetComponentInParentButton() == null) s.AppendLine("text: " + t.text.Replace("\n", " / "));
 		foreach (Button b in UnityEngine.Object.FindObjectsOfType(typeof(Button)))
-			if (visible(b)) s.AppendLine("button: " + b.name + (label(b) is string l && l != "" ? " [" + l + "]" : ""));
+			if (visible(b)) s.AppendLine("button: " + b.name + labelled(b));
 		foreach (Image i in UnityEngine.Object.FindObjectsOfType(typeof(Image)))
-			if (visible(i) && i.sprite != null) s.AppendLine("image: " + i.name + (i.GetComponentInParentButton() is Button b && label(b) is string l && l != "" ? " [" + l + "]" : "") + " = " + i.sprite.name);
+			if (visible(i) && i.sprite != null) s.AppendLine("image: " + i.name + (i.GetComponentInParentButton() is Button b ? labelled(b) : "") + " = " + i.sprite.name);
 		foreach (Slider sl in UnityEngine.Object.FindObjectsOfType(typeof(Slider)))
 			if (visible(sl)) s.AppendLine("slider: " + sl.name + " = " + sl.value);
 		foreach (Toggle tg in UnityEngine.Object.FindObjectsOfType(typeof(Toggle)))
@@ -178,7 +181,7 @@ public static class Host
 			foreach (Collider c in UnityEngine.Object.FindObjectsOfType(typeof(Collider)))
 				if (c.enabled) {
 					Vector3 p = cam.WorldToScreenPoint(c.transform.position);
-					if (p.z > 0) s.AppendLine(string.Format("object: {0} at {1:0} {2:0}{3}", c.name, p.x, p.y, label(c) is string l && l != "" ? " [" + l + "]" : ""));
+					if (p.z > 0) s.AppendLine(string.Format("object: {0} at {1:0} {2:0}{3}", c.name, p.x, p.y, labelled(c)));
 				}
 		return s.ToString();
 	}
