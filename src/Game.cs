@@ -401,16 +401,13 @@ public class Game : MonoBehaviour
         // A Level object present here means the launch happened in a level scene: the menu stays
         // hidden and silent there, and startup ads are only requested from a menu scene.
         this.level = GameObject.FindObjectOfType<Level>();
-        if ( !this.level )
-        {
-            mainMenu.switchScreen("Home");
-            this.toggleMenuAudio(this.musicOn);
-        }
         this.checkAppLaunch();
         
         // If this is game start and not level start
         if ( !this.level )
         {
+            mainMenu.switchScreen("Home");
+            this.toggleMenuAudio(this.musicOn);
             this.showStartupAds();
         }
     }
