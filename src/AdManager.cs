@@ -237,7 +237,7 @@ public class AdManager : MonoBehaviour {
 	
 	public IEnumerator checkInternetConnectionAsync(float timeout = 5f)
 	{
-		if (null == testServerIP) {
+		if (string.IsNullOrEmpty(testServerIP)) {
 			yield break;
 		}
 		

@@ -13,7 +13,11 @@ public class AdTapsyAdsProvider : AdProvider {
 	
 	public override void init()
 	{
-        AdTapsy.StartSessionAndroid (id_Android);
+		if (Application.platform == RuntimePlatform.IPhonePlayer) {
+			AdTapsy.StartSessionIOS (id_iOS);
+		} else {
+			AdTapsy.StartSessionAndroid (id_Android);
+		}
 
 		registerEvents ();
 	}
@@ -71,7 +75,7 @@ public class AdTapsyAdsProvider : AdProvider {
 	public void _onAdShown()
 	{
 		Debug.Log("AdTapsy Ad shown");
-		_trigger(onDidCloseAd, _activeAdType);
+		_trigger(onDidShowAd, _activeAdType);
 	}
 	
 	public void _onAdSkipped()

@@ -24,7 +24,7 @@ public class UnityAdsProvider : AdProvider
             Debug.Log("Initializing Unity Ads");
 
             Advertisement.allowPrecache = true;
-            Advertisement.Initialize(this.id_Android, this.testMode);
+            Advertisement.Initialize(Application.platform == RuntimePlatform.IPhonePlayer ? this.id_iOS : this.id_Android, this.testMode);
         }
         else
         {
@@ -54,6 +54,15 @@ public class UnityAdsProvider : AdProvider
             {
                 AdHelper.Instance.StartCoroutine(_checkIfAdReady(retryInSeconds, count + 1));
             }
+            else
+            {
+                _trigger(onDidFailToLoadAd, "rewardedVideoZone" == _cachingAdLocation ? AdType.RewardedVideo : AdType.Video);
+            }
+        }
+        else if ("rewardedVideoZone" == _cachingAdLocation)
+        {
+            showRewardedVideo(_cachingAdLocation);
+            _cachingAdLocation = null;
         }
         else
         {
@@ -96,7 +105,7 @@ public class UnityAdsProvider : AdProvider
             pause = true,
             resultCallback = (result) =>
             {
-                _handleResult(result);
+                _handleResult(result, AdType.Video);
             }
         });
     }
@@ -124,18 +133,16 @@ public class UnityAdsProvider : AdProvider
             pause = true,
             resultCallback = (result) =>
             {
-                _handleResult(result);
+                _handleResult(result, AdType.RewardedVideo);
             }
         });
     }
 
-    private void _handleResult(ShowResult result)
+    private void _handleResult(ShowResult result, AdType type)
     {
         string status = result.ToString();
 
         Debug.Log("UnityAds status: " + status);
-
-        AdType type = AdType.RewardedVideo;
 
         if (status == "Finished")
         {

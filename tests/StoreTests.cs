@@ -192,6 +192,28 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void networksStartTheirSessionForTheRunningPlatformAndReportAnAdAsItShowsCloses()
+	{
+		Play.online();
+		// AdTapsy on iOS: its iOS session serves the ad, which reports its show before it is closed.
+		Application.platform = RuntimePlatform.IPhonePlayer;
+		AdManager.getProvider(AdManager.AdNetwork.AdTapsy);
+		bool? completed = null, closedWhenShown = null;
+		AdTapsy.OnAdShown += () => closedWhenShown = completed != null;
+		AdManager.showInterstitial(AdManager.AdNetwork.AdTapsy, "Default", (done, canceled) => completed = done);
+		Assert.False(closedWhenShown);
+		Assert.True(AdManager.didShowAd);
+		Assert.NotNull(completed);
+
+		// A plain Unity Ads video ends as a video, not as a rewarded one.
+		var unityAds = AdManager.getProvider(AdManager.AdNetwork.UnityAds);
+		AdProvider.AdType? type = null;
+		unityAds.onDidCloseAd = e => type = e.adType;
+		unityAds.showVideo("Default");
+		Assert.Equal(AdProvider.AdType.Video, type);
+	}
+
+	[Fact]
 	public void noAdsAtAllWithAdFreeOrFullVersion()
 	{
 		foreach (var item in new[] { Items.UpgradeAdFree, Items.UpgradeFullVersion }) {

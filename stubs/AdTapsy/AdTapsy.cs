@@ -1,5 +1,6 @@
-// Stand-in for the AdTapsy ads plugin: ShowInterstitial shows and closes an ad at once (OnAdShown);
-// without a started session or with no internet connection it raises OnAdFailedToShow.
+// Stand-in for the AdTapsy ads plugin: ShowInterstitial shows an ad (OnAdShown) and the player closes
+// it at once (OnAdSkipped); a session started for the other platform serves no ads, and without a
+// session or with no internet connection it raises OnAdFailedToShow.
 using System;
 using UnityEngine;
 
@@ -9,11 +10,16 @@ public static class AdTapsy
 
 	private static string _appId;
 
-	public static void StartSessionAndroid(string appId) { _appId = appId; }
+	public static void StartSessionAndroid(string appId) { _appId = Application.platform == RuntimePlatform.IPhonePlayer ? null : appId; }
+
+	public static void StartSessionIOS(string appId) { _appId = Application.platform == RuntimePlatform.IPhonePlayer ? appId : null; }
 
 	public static void ShowInterstitial()
 	{
 		if (_appId == null || Application.internetReachability == NetworkReachability.NotReachable) OnAdFailedToShow?.Invoke();
-		else OnAdShown?.Invoke();
+		else {
+			OnAdShown?.Invoke();
+			OnAdSkipped?.Invoke();
+		}
 	}
 }
