@@ -446,6 +446,9 @@ public class PlayerGuide : MonoBehaviour {
 			if (null != this.activeRoutine) {
 				this.StopCoroutine (this.activeRoutine);
 			}
+			if (null != this.adviceReminder) {
+				this.StopCoroutine (this.adviceReminder);
+			}
 			level.cam.cancelAnimation ();
 			puzzleSolver.reset ();
 		}

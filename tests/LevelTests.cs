@@ -240,6 +240,15 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void skippingTheTutorialWhileTheAdviceWaitsNeverBringsBackTheRepeatButton()
+	{
+		Play.home();
+		Play.run("click Play", "wait 5", "click Confirm", "click Confirm", "wait 11");	// the look-around step asks the player to try
+		Play.run("click Skip", "wait 8");
+		Assert.False(level.guide.buttonRepeatAdvice.gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void campaignMusicFadesInMovesToTheNextTrackAndPausesWithTheLevel()
 	{
 		Play.home();
