@@ -1150,7 +1150,7 @@ public class Level : MonoBehaviour {
 			return __.l(fieldKey(key), lang, string.Empty);
 		}
 		public void setLocalizedField(string key, string text, string lang) {
-			lang = "levels_"+lang;
+			lang = "levels_"+(null == lang ? TextManager.get().currentLanguage : lang);
 			if (TextManager.get().SetText(fieldKey(key), text, lang)) {
 			    TextManager.get().SaveLanguage(lang);
 		    }

@@ -36,6 +36,9 @@ public class EditorTests
 		int uid = editor.levelData.UID;
 		Assert.Equal("Level 2", editor.labelLevelID.text);
 		Assert.Contains("LEVEL_" + uid + "_INTRO\nTurn the bottom layer back.", File.ReadAllText(Path.Combine(Play.data, "Resources/Languages/levels_en.txt")).Replace("\r", ""));
+		editor.levelData["name"] = "Bent";	// no language given: the current one
+		Assert.Equal("Bent", editor.levelData["name"]);
+		Assert.Contains("LEVEL_" + uid + "_NAME\nBent", File.ReadAllText(Path.Combine(Play.data, "Resources/Languages/levels_en.txt")).Replace("\r", ""));
 
 		Play.start(fresh: false);	// a player's start on the saved data: the tutorial, then the new level
 		Play.run("click Play", "wait 5", "click OK", "wait 2", "click Got it", "wait 2", "click Skip", "wait 2", "click Got it", "wait 3", "click OK", "wait 3", "click Continue", "wait 5");
