@@ -669,11 +669,10 @@ public class Block : MonoBehaviour {
 	}
 
 	public int connectedNeighboursCount() {
-		// Counts non-null neighbour slots whether or not pipes link them, the same as
-		// neigboursCount.
+		// Counts the neighbours that pipes link to this block.
 		int count = 0;
 		for (int i = 0; i < neighbours.Length; i++) {
-			if (null != neighbours[i]) {
+			if (null != neighbours[i] && isValidConnection(neighbours[i])) {
 				count ++;
 			}
 		}
@@ -1038,13 +1037,15 @@ public class Block : MonoBehaviour {
 
 	void drawConnections() {
 		// The line renderer is configured but left disabled; only the gizmo lines are drawn.
-		lineGrid.enabled = true;
-		lineGrid.material = materialValidConnection;
-		lineGrid.SetColors(materialValidConnection.color, materialValidConnection.color);
-		float width = 0.5f;
-		lineGrid.SetWidth( width, width );
-		lineGrid.SetVertexCount(neighbours.Length * 2);
-		lineGrid.enabled = false;
+		if (lineGrid) {
+			lineGrid.enabled = true;
+			lineGrid.material = materialValidConnection;
+			lineGrid.SetColors(materialValidConnection.color, materialValidConnection.color);
+			float width = 0.5f;
+			lineGrid.SetWidth( width, width );
+			lineGrid.SetVertexCount(neighbours.Length * 2);
+			lineGrid.enabled = false;
+		}
 		
 		for(int i = 0; i < neighbours.Length; i++) {
 			Block neigh = neighbours[ i ];

@@ -60,6 +60,7 @@ public class Hint: MonoBehaviour {
 	}
 
 	public void Appear( float duration = 0, bool modal = false ){
+		StopCoroutine("_disableDelayed");
 		gameObject.SetActive(true);
 		GetComponent<Animator>().SetBool( "modal", modal );
 		GetComponent<Animator>().SetBool( "hide", false );

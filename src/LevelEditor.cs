@@ -333,7 +333,7 @@ public class LevelEditor : MonoBehaviour {
 	}
 	public void changeSolutionPriceUnits(int add) {
 		if(altOptionOn) {
-			add = 1000; // faster change
+			add = add < 0 ? -1000 : 1000; // faster change
 		}
 		levelData.solutionPrice = Mathf.Max(0, levelData.solutionPrice + add);
 		updateUI(false);

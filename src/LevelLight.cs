@@ -7,7 +7,9 @@ public class LevelLight : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		_lastViewOrbit = cam.viewOrbit;
+		if(null != cam) {
+			_lastViewOrbit = cam.viewOrbit;
+		}
 		_startRotation = transform.rotation;
 	}
 	

@@ -139,9 +139,11 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(string method, object value = null) {
 			var m = Engine.method(GetType(), method);
 			var e = (IEnumerator)Engine.call(this, m, value);
-			return Engine.start(this, e);
+			return Engine.start(this, e, method);
 		}
 		public void StopCoroutine(IEnumerator routine) { foreach (var r in routines.ToArray()) if (r.root == routine) r.stop(); }
+		/// <summary>Stops the coroutines started by this method name (StartCoroutine(string)).</summary>
+		public void StopCoroutine(string methodName) { foreach (var r in routines.ToArray()) if (r.method == methodName) r.stop(); }
 	}
 
 	public class YieldInstruction {}
@@ -338,6 +340,7 @@ namespace UnityEngine
 		{
 			public MonoBehaviour owner;
 			public IEnumerator root;
+			public string method;
 			public Stack<IEnumerator> stack = new Stack<IEnumerator>();
 			public object wait;
 			public float waitUntil;
@@ -366,8 +369,8 @@ namespace UnityEngine
 				}
 			}
 		}
-		internal static Coroutine start(MonoBehaviour owner, IEnumerator e) {
-			var r = new Routine { owner = owner, root = e };
+		internal static Coroutine start(MonoBehaviour owner, IEnumerator e, string method = null) {
+			var r = new Routine { owner = owner, root = e, method = method };
 			r.handle = new Coroutine();
 			r.stack.Push(e);
 			owner.routines.Add(r);
