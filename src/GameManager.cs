@@ -98,7 +98,9 @@ public class GameManager:MonoBehaviour{
         }
         // store version data
         int vdata = data["payload"].AsInt;
-        PlayerPrefs.SetInt(CLIENT_VERSION_KEY, vdata );
+        if ((string)data["payload"] != null) {
+            PlayerPrefs.SetInt(CLIENT_VERSION_KEY, vdata );
+        }
         loadVersionData();
     }
     

@@ -50,6 +50,25 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void registrationAnswerWithoutPayloadKeepsTheClientVersion()
+	{
+		Play.online(GameManager.ClientVersion.Incentivized);
+		int port = Play.freePort();
+		using var listener = new HttpListener();
+		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		listener.Start();
+		Task.Run(() => {
+			var c = listener.GetContext();
+			c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{\"error\": \"busy\"}"));
+			c.Response.Close();
+		});
+		Play.start(false, fresh: false, registration: "http://127.0.0.1:" + port + "/register");
+		Play.run("wait 3");
+		Assert.Equal(GameManager.ClientVersion.Incentivized, GameManager.clientVersion);
+		Assert.NotNull(Host.find<Button>("FreeCoins"));
+	}
+
+	[Fact]
 	public void moreAppsShowsForIncentivizedPlusAndOpensTheAppWall()
 	{
 		Play.online(GameManager.ClientVersion.IncentivizedPlus);
