@@ -218,7 +218,7 @@ public class CampaignsMenu : MonoBehaviour {
 		Vector2 dragDelta = Vector2.zero;
 		if (Input.GetMouseButtonDown(0)) {
 			startTouchPosition = lastTouchPosition = (Vector2)Input.mousePosition;
-			isManualScrolling = false;
+			isManualScrolling = true;
 		} else if (Input.GetMouseButtonUp(0)) {
 			isManualScrolling = false;
 		}
