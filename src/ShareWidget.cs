@@ -40,7 +40,7 @@ public class ShareWidget : MonoBehaviour {
 		Game.get().Social.login(userStory.platform, (SocialManager.SocialProfile user, string payload, string msg)=>{
 			if (null != user) {	// LOGIN SUCCESS
 				// shared already, what are you doing here cheater?
-				if (userStory.shared){ return; }
+				if (userStory.shared){ _isBlocking = false; return; }
 
 				userStory.shared = true;
 				Game.get().Social.shareGraphStory(userStory.platform, userStory.actionName, userStory.data, (bool success, string payld, string message)=>{
