@@ -106,6 +106,7 @@ public class UpgradeMenuItem : MonoBehaviour {
 		if (_data.type == Game.UpgradeType.BecomeFan) {
 			if (isFan()) {
 				this.gameObject.SetActive(false);
+				return;
 			}
 		}
 		// hide invite friends and become fan on older versions
@@ -182,8 +183,9 @@ public class UpgradeMenuItem : MonoBehaviour {
 			// hint, while the fan page opens either way.
 			PlayerPrefs.SetInt ("UPGRADE_FBFAN", 1);
 
-			// The reward is paid three seconds later, in scaled time, through delayAction.
-			StartCoroutine (delayAction (() => { 
+			// The reward is paid three seconds later, in scaled time, through delayAction, run by
+			// the game so that closing the menu meanwhile does not stop it.
+			Game.get ().StartCoroutine (delayAction (() => { 
 				payoutReward ();
 			}, 3.0f));		
 		} else {
