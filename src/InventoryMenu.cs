@@ -8,10 +8,13 @@ public class InventoryMenu : MonoBehaviour {
 	public bool preloadItems = false;
 	public static UpgradesMenu modalUpgrades;
 	private bool _itemsLoaded = false;
+	private Player.Inventory _inventory;
+	private Player.Inventory.InventoryChangeEvent _onItemsChanged;
 
 	// Use this for initialization
 	void Start () {
-		Game.get().player.inventory.onItemsChanged += (ItemData item) => {
+		_inventory = Game.get().player.inventory;
+		_inventory.onItemsChanged += _onItemsChanged = (ItemData item) => {
 			this.updateUI();
 		};
 
@@ -23,6 +26,12 @@ public class InventoryMenu : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		
+	}
+
+	void OnDestroy() {
+		if (null != _inventory) {
+			_inventory.onItemsChanged -= _onItemsChanged;
+		}
 	}
 
     void OnBecameVisible()
