@@ -88,6 +88,7 @@ public class GameManager:MonoBehaviour{
                 Debug.Log( "Failed to parse JSON response" );
             }
         }
+        www.Dispose();
     }
     
     private void _setupClientFromResponse( JSONNode data ){

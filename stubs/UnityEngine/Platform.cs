@@ -120,7 +120,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class WWW
+	public class WWW : IDisposable
 	{
 		static HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 		Task task;
@@ -141,6 +141,8 @@ namespace UnityEngine
 		public string text { get { return isDone ? System.Text.Encoding.UTF8.GetString(bytes) : ""; } }
 		/// <summary>The host's side: blocks until the answer is in (a frame loop would wait for it).</summary>
 		public void waitDone() { task.Wait(); }
+		/// <summary>Releases the request; the answer is read in full by then, so nothing is held here.</summary>
+		public void Dispose() {}
 	}
 
 	public class Ping
