@@ -88,6 +88,7 @@ public class GameManager:MonoBehaviour{
                 Debug.Log( "Failed to parse JSON response" );
             }
         }
+        www.Dispose();
     }
     
     private void _setupClientFromResponse( JSONNode data ){
@@ -98,7 +99,9 @@ public class GameManager:MonoBehaviour{
         }
         // store version data
         int vdata = data["payload"].AsInt;
-        PlayerPrefs.SetInt(CLIENT_VERSION_KEY, vdata );
+        if ((string)data["payload"] != null) {
+            PlayerPrefs.SetInt(CLIENT_VERSION_KEY, vdata );
+        }
         loadVersionData();
     }
     
