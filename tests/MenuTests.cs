@@ -31,37 +31,26 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void registrationAnswerThatIsNoJsonStoresNothing()
+	public void registrationAnswerThatIsNoJsonStoresNothingAndOneWithoutPayloadKeepsTheVersion()
 	{
 		int port = Play.freePort();
 		using var listener = new HttpListener();
 		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		listener.Start();
 		Task.Run(() => {
-			var c = listener.GetContext();
-			c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("not json"));
-			c.Response.Close();
+			foreach (string answer in new[] { "not json", "{\"error\": \"busy\"}" }) {
+				var c = listener.GetContext();
+				c.Response.OutputStream.Write(Encoding.UTF8.GetBytes(answer));
+				c.Response.Close();
+			}
 		});
 		Play.start(false, registration: "http://127.0.0.1:" + port + "/register");
 		Play.run("click Accept", "wait 3");
 		Assert.False(GameManager.isRegistered);
 		Assert.Equal(-1, PlayerPrefs.GetInt("CLIENT_VERSION", -1));
 		Assert.Null(Host.find<Button>("FreeCoins"));
-	}
 
-	[Fact]
-	public void registrationAnswerWithoutPayloadKeepsTheClientVersion()
-	{
-		Play.online(GameManager.ClientVersion.Incentivized);
-		int port = Play.freePort();
-		using var listener = new HttpListener();
-		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-		listener.Start();
-		Task.Run(() => {
-			var c = listener.GetContext();
-			c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{\"error\": \"busy\"}"));
-			c.Response.Close();
-		});
+		Play.online(GameManager.ClientVersion.Incentivized, fresh: false);
 		Play.start(false, fresh: false, registration: "http://127.0.0.1:" + port + "/register");
 		Play.run("wait 3");
 		Assert.Equal(GameManager.ClientVersion.Incentivized, GameManager.clientVersion);
