@@ -48,6 +48,7 @@ public class UnityAdsProvider : AdProvider
         Debug.Log("Waiting for Ad...");
         yield return new WaitForSeconds(retryInSeconds);
         Debug.Log("Checking if Ad is ready; try #" + count);
+        bool rewarded = "rewardedVideoZone" == _cachingAdLocation;
         if (!Advertisement.isReady(_cachingAdLocation))
         {
             if (count < _maxAdCacheTimeoutCount)
@@ -56,17 +57,12 @@ public class UnityAdsProvider : AdProvider
             }
             else
             {
-                _trigger(onDidFailToLoadAd, "rewardedVideoZone" == _cachingAdLocation ? AdType.RewardedVideo : AdType.Video);
+                _trigger(onDidFailToLoadAd, rewarded ? AdType.RewardedVideo : AdType.Video);
             }
-        }
-        else if ("rewardedVideoZone" == _cachingAdLocation)
-        {
-            showRewardedVideo(_cachingAdLocation);
-            _cachingAdLocation = null;
         }
         else
         {
-            showVideo(_cachingAdLocation);
+            if (rewarded) { showRewardedVideo(_cachingAdLocation); } else { showVideo(_cachingAdLocation); }
             _cachingAdLocation = null;
         }
 
