@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J26: the level editor of the Level scene, on a copy of the data folder (host --editor --data).</summary>
+/// <summary>The level editor of the Level scene, on a copy of the data folder (host --editor --data).</summary>
 public class EditorTests
 {
 	static Level level { get { return Game.get().level; } }

@@ -3,7 +3,7 @@ using Analytics;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Level jobs (J5 to J13, J25) and the rules they rest on, played through the host's scenes.
+/// <summary>Level jobs and the rules they rest on, played through the host's scenes.
 /// The drags are screen points of blocks as the level's camera shows them.</summary>
 public class LevelTests
 {

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The menu scene's jobs (J2 to J4, J14, J18, J20 to J23, J28) and the rules they rest on.</summary>
+/// <summary>The menu scene's jobs and the rules they rest on.</summary>
 public class MenuTests
 {
 	static T one<T>() where T : Object { return (T)Object.FindObjectOfType(typeof(T)); }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>J27: what a player earned and chose holds across a restart of the host on the same save folder.</summary>
+/// <summary>What a player earned and chose holds across a restart of the host on the same save folder.</summary>
 public class PersistenceTests
 {
 	[Fact]

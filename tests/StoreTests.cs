@@ -5,14 +5,14 @@ using Analytics;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Store, ads, sharing and analytics (J15 to J17, J19, J24, J29).</summary>
+/// <summary>Store, ads, sharing and analytics.</summary>
 public class StoreTests
 {
 	static bool shows(string key) { return Play.run("show").Contains(__.l(key)); }
 	static IEnumerable<Flurry.LoggedEvent> logged(string name) { return Flurry.Instance.events.Where(e => e.name == name); }
 	static string[] adsViewed() { return logged("Ad_Viewed").Select(e => e.parameters["location"]).ToArray(); }
 
-	/// <summary>The level's completion (J6's part) as its pipes report it, then the stats screen.</summary>
+	/// <summary>The level's completion as its pipes report it, then the stats screen.</summary>
 	static void complete(Level level)
 	{
 		level.gameObject.SendMessage("OnLevelComplete");
