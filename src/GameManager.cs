@@ -20,8 +20,7 @@ public class GameManager:MonoBehaviour{
 
     public static string clientID {
         get { 
-            string id = PlayerPrefs.GetString(CLIENT_STORAGE_KEY, null);
-            return (id != null) ? id : null; 
+            return PlayerPrefs.GetString(CLIENT_STORAGE_KEY, null);
         }
     }
     public static ClientVersion clientVersion {
@@ -93,9 +92,9 @@ public class GameManager:MonoBehaviour{
     
     private void _setupClientFromResponse( JSONNode data ){
         // store client id
-        string tmp = (string)data["client_id"];
-        if (tmp != null) {
-            PlayerPrefs.SetString (CLIENT_STORAGE_KEY,tmp );
+        string id = data["client_id"];
+        if (id != null) {
+            PlayerPrefs.SetString (CLIENT_STORAGE_KEY,id );
         }
         // store version data
         int vdata = data["payload"].AsInt;

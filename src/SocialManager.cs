@@ -349,7 +349,7 @@ public class SocialManager : MonoBehaviour
         }
     }
 
-    public void onUserProfileUpdated(UserProfile userProfileJson)
+    public void onUserProfileUpdated(UserProfile userProfile)
     {
     }
 
@@ -358,10 +358,10 @@ public class SocialManager : MonoBehaviour
         Debug.Log ("Login started with payload: " + payload);
     }
 
-    public void onLoginFinished(UserProfile userProfileJson, string payload)
+    public void onLoginFinished(UserProfile userProfile, string payload)
     {
         if (null != _callbackLogin) {
-            _callbackLogin(user2SocialProfile(userProfileJson), payload, String.Empty);
+            _callbackLogin(user2SocialProfile(userProfile), payload, String.Empty);
         }
     }
 
@@ -391,12 +391,10 @@ public class SocialManager : MonoBehaviour
         }
     }
 
-    public void onLogoutFailed(Provider provider, string payload)
+    public void onLogoutFailed(Provider provider, string message)
     {
         if (null != _callbackLogout) {
-            // The failure text arrives in the parameter named payload and is passed on as the
-            // message.
-            _callbackLogout(false, payload);
+            _callbackLogout(false, message);
         }
     }
 
