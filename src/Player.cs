@@ -100,31 +100,29 @@ public class Player : MonoBehaviour {
 
 	public List<Game.CollectableRank>updateRanks() {
 		List<Game.CollectableRank> newRanks = new List<Game.CollectableRank> ();
-		bool allRanksUnlocked = false;
 		foreach (Game.CollectableRank collectableRank in Game.get().ranks) {
 			bool unlocked = this.ranks [collectableRank.type].unlocked;
 			if (unlocked) {
-				allRanksUnlocked = unlocked;
 				continue;
 			}
 
-			bool missingCollectables = false;
-			foreach (ItemData requiredItems in collectableRank.requiredCollectables) {
-				if (0 == requiredItems.units) {
+			bool hasRequiredCollectables = false;
+			foreach (ItemData requiredItem in collectableRank.requiredCollectables) {
+				if (0 == requiredItem.units) {
 					continue;
 				}
 
-				ItemData item = this.inventory.getItem (requiredItems.type);
-				missingCollectables = null != item && !(item.units < requiredItems.units);
+				ItemData item = this.inventory.getItem (requiredItem.type);
+				hasRequiredCollectables = null != item && !(item.units < requiredItem.units);
 
 				// stop checking:
-				if (!missingCollectables) {
+				if (!hasRequiredCollectables) {
 					break;
 				}
 			}
 
 			// rank unlocked:
-			if (missingCollectables) {
+			if (hasRequiredCollectables) {
 				this.ranks [collectableRank.type].unlocked = true;
 				newRanks.Add (collectableRank);
 			}
