@@ -518,7 +518,7 @@ public class PlayerGuide : MonoBehaviour {
 		return action;
 	}
 
-	private TutorialStep blockInteractionStep(int step, string text1, string text2) {
+	private TutorialStep blockInteractionStep(int step, string description, string callToAction) {
 		TutorialStep action = delegate {
 			// set up last known and required state:
 			this._isBlocking = true;
@@ -530,7 +530,7 @@ public class PlayerGuide : MonoBehaviour {
 			puzzleSolver.findOptimalBlock = ((0 == step));
 
 			// description and init:
-			showHint(text1, step != 0 ? 5 : 5);
+			showHint(description, 5);
 
 			puzzleSolver.stepCallback = delegate {
 				puzzleSolver.stepCallback = null;
@@ -548,7 +548,7 @@ public class PlayerGuide : MonoBehaviour {
 							cubeTargetState = puzzleSolver.getCubeShuffleState ();
 
 							// RESET LEVEL to last state:
-							puzzleSolver.moveShuffleSteps (-1, true, (step != 0) ? 0.5f : 0.5f); // revert the PREVIOUS step (non-targeted)
+							puzzleSolver.moveShuffleSteps (-1, true, 0.5f); // revert the PREVIOUS step (non-targeted)
 							StartCoroutine(activeRoutine = delayAction(delegate {
 
 							
@@ -560,13 +560,13 @@ public class PlayerGuide : MonoBehaviour {
 								}, 0.5f));
 
 								userCallToAction(__.l ("MSG_TUTORIAL_TRY"));
-							}, (step != 0) ? 0.8f : 0.8f));
+							}, 0.8f));
 							// wait for user to drag a block...
-						}, (step != 0) ? 1.8f : 1.8f));
+						}, 1.8f));
 					};
 
 					puzzleSolver.playShuffleStep(step, 1.5f);
-				}, (step != 0) ? 1.4f : 1.4f)); // 1 step back...
+				}, 1.4f)); // 1 step back...
 			};
 
 			StartCoroutine(activeRoutine = delayAction(delegate { 
@@ -574,7 +574,7 @@ public class PlayerGuide : MonoBehaviour {
 				this.Update();
 				this.fingerGuide.gameObject.SetActive (true);
 
-			}, (step == 0) ? 1.5f : 1.5f));
+			}, 1.5f));
 
 			// block interaction
 			this.blockInteractionCallback = delegate(Block bl) {
