@@ -31,7 +31,6 @@ public class LanguageMenu : MonoBehaviour {
     }
 
 	void loadOptions() {
-        string _activeLanguage = TextManager.get().currentLanguage;
         Game.LanguageData[] langs = Game.get().languages;
 
 		Vector3 pos = Vector3.zero;

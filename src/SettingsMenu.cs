@@ -26,10 +26,10 @@ public class SettingsMenu : MonoBehaviour {
 		string term_off = __.l("TERM_OFF");
 		string term_music = __.l("TERM_MUSIC");
 		string term_sounds = __.l("TERM_SOUNDS");
-		if ((bool)buttonMusic) {
+		if (buttonMusic) {
 			buttonMusic.GetComponentInChildren<Text>().text = term_music + " " + ((Game.get().musicOn)?term_on:term_off);
 		}
-		if ((bool)buttonSounds) {
+		if (buttonSounds) {
 			buttonSounds.GetComponentInChildren<Text>().text = term_sounds + " " + ((Game.get().soundsOn)?term_on:term_off);
 		}
 	}

@@ -204,11 +204,11 @@ public class UpgradeMenuItem : MonoBehaviour {
 		// This gives 86400, in the same unit as the seconds from unixTime, so invites are spaced
 		// 24 hours apart: a last invite 3600 seconds ago gives 3600 < 86400 and only shows the
 		// interval hint.
-		float timeoutMillis = 3600.0f * inviteFriendTimeout;
+		float timeoutSeconds = 3600.0f * inviteFriendTimeout;
 		// The default of 1 lies far in the past, so a first invite passes the check.
 		float lastInvite = PlayerPrefs.GetFloat("SOCIAL_INVITEFRIENDS_LAST", 1.0f);
 		double nowTime = unixTime();
-		if (lastInvite > 0.0f && timeoutMillis > (nowTime - lastInvite)) {
+		if (lastInvite > 0.0f && timeoutSeconds > (nowTime - lastInvite)) {
 			Game.get().showHint(__.l("MSG_SOCIAL_INVITE_FRIENDS_INTERVAL"), 3f);
 			return;
 		}
@@ -259,8 +259,7 @@ public class UpgradeMenuItem : MonoBehaviour {
 
 	private double unixTime() {
 		DateTime startingDate = new DateTime(1970, 1, 1, 8, 0, 0, DateTimeKind.Utc);
-		double timestampTicks = (DateTime.UtcNow - startingDate).TotalSeconds;		
-		return timestampTicks;
+		return (DateTime.UtcNow - startingDate).TotalSeconds;
 	}
 
 	/// <summary>

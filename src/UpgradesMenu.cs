@@ -100,8 +100,7 @@ public class UpgradesMenu : MonoBehaviour {
 		instance.transform.SetParent(list.transform);
 		instance.transform.localScale = Vector3.one;
 		instance.SetActive(true);
-		var component = instance.GetComponent<UpgradeMenuItem>();
-		return component;
+		return instance.GetComponent<UpgradeMenuItem>();
 	}
 
 	public void restorePurchases() {
@@ -154,7 +153,7 @@ public class UpgradesMenu : MonoBehaviour {
 				foreach (OnePF.SkuDetails productDetails in products) {
 					foreach (Game.UpgradeData upgradeData in Game.get().upgrades) {
 						// Store SKUs are upper-cased before being compared with the itemSKU name,
-						// so "ad_free" would match AD_FREE; every matching upgrade gets the
+						// so "sku_adfree" would match SKU_ADFREE; every matching upgrade gets the
 						// details.
 						if (upgradeData.isPurchaseItem && productDetails.Sku.ToUpperInvariant() == upgradeData.itemSKU.ToString()) {
 							upgradeData.skuItemDetails = productDetails;
