@@ -252,9 +252,7 @@ public class CampaignsMenu : MonoBehaviour {
 	}
 
 	private int findSpotIndex() {
-		int a = Mathf.RoundToInt(scrollNode.transform.position.x / entrySpacing.x);
-
-		return a;
+		return Mathf.RoundToInt(scrollNode.transform.position.x / entrySpacing.x);
 	}
 
 	bool autoScroll = false;

@@ -235,9 +235,7 @@ public class Game : MonoBehaviour
     private double unixTime()
     {
         DateTime epochStart = new System.DateTime(1970, 1, 1, 8, 0, 0, DateTimeKind.Utc);
-        double timestamp = (System.DateTime.UtcNow - epochStart).TotalSeconds;
-        
-        return timestamp;
+        return (System.DateTime.UtcNow - epochStart).TotalSeconds;
     }
 
     public float timeSinceFirstLaunch
@@ -709,8 +707,7 @@ public class Game : MonoBehaviour
     {
         // The level's campaign field is used directly as an array index into campaigns, so a value
         // outside its range throws.
-        Campaign.CampaignData campaign = campaigns[level.campaign];
-        return campaign;
+        return campaigns[level.campaign];
     }
 
     /// <summary>

@@ -243,11 +243,9 @@ public class Level : MonoBehaviour {
 				props["attempts"] = data.playerStats.attempts;
 			} break;
 			case Game.TrackedEvents.Rank_Achieved: {
-				int i = 0;
 				foreach (Game.CollectableRank rank in lastAchievedRanks) {
-					props["rank"] = lastAchievedRanks[i].nameIdentifier;
+					props["rank"] = rank.nameIdentifier;
 					Game.get().logAnalyticsEvent(evt, props, false, false);
-					i++;					
 				}
 			}
 			return;
@@ -288,7 +286,7 @@ public class Level : MonoBehaviour {
 
 	public void load(LevelData data) {
 		reset();
-		var sameLevel = this.data == null || this.data.UID != data.UID;
+		var otherLevel = this.data == null || this.data.UID != data.UID;
 		this.data = data;
 		this.UID = data.UID;
 		cubeSize = data.size;
@@ -319,7 +317,7 @@ public class Level : MonoBehaviour {
 		updateUI();
 
 		_reloaded = true;
-		if (sameLevel)
+		if (otherLevel)
 			restartCounter = 0;
 		levelsLoadCounter++;
 		
@@ -436,7 +434,7 @@ public class Level : MonoBehaviour {
 		for (var y=offset; y< size+step; y+=step)
 		for (var z=offset; z< size+step; z+=step)
 		for (var x=offset; x< size+step; x+=step) {
-			Block bl = createBlock(defaultBlock, x, y, z);
+			createBlock(defaultBlock, x, y, z);
 		}
 
 		var coord = (size-1)*blockLength/2;
@@ -823,7 +821,7 @@ public class Level : MonoBehaviour {
 	public string levelTimeAsString() {
 		var time = (int)levelTime;
 		string t = string.Empty;
-		if ((int)(time / 3600) >= 1)
+		if (time / 3600 >= 1)
 		{
 			t = string.Format("{0:00}:{1:00}:{2:00}",
 	                      Mathf.Floor(time/3600),
@@ -864,8 +862,7 @@ public class Level : MonoBehaviour {
 		List <Block.BlockData> arr = new List<Block.BlockData>();
 		foreach(Block bl in _blocks) {
 			if (!bl.isEmpty()) {
-				var binfo = bl.serialize();
-				arr.Add(binfo);
+				arr.Add(bl.serialize());
 			}	
 		}
 		data.blocks = arr.ToArray();
@@ -877,8 +874,7 @@ public class Level : MonoBehaviour {
 		List <Block.BlockData> arr = new List<Block.BlockData>();
 		foreach(Block bl in _blocks) {
 			if (!bl.isEmpty()) {
-				var binfo = bl.serialize();
-				arr.Add(binfo);
+				arr.Add(bl.serialize());
 			}
 		}
 		clone.blocks = arr.ToArray();
@@ -1041,9 +1037,8 @@ public class Level : MonoBehaviour {
 	public bool soundsOn {
 		get { return _soundsOn; }
 		set {Game.get().soundsOn = _soundsOn = value;
-			var player = audioSounds;
-			player.enabled = value;
-			player.Pause();
+			audioSounds.enabled = value;
+			audioSounds.Pause();
 			updateUI();
 		}
 	}
@@ -1117,7 +1112,7 @@ public class Level : MonoBehaviour {
 		}
 
 		public LevelData Clone() {
-			var data = new LevelData() {
+			return new LevelData() {
 				_UID = this.UID,
 				enabled = this.enabled,
 				name = this.name,
@@ -1134,7 +1129,6 @@ public class Level : MonoBehaviour {
 				movesLimitOn = this.movesLimitOn,
 				campaignData = this.campaignData
 			};
-			return data;
 		}
 
 		public string fieldKey(string key) {

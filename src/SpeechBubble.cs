@@ -60,9 +60,7 @@ public class SpeechBubble : MonoBehaviour
         // preferredHeight 250 with lineHeight 80 gives floor(3.1) + 1 = 4 lines; minus 2 per page,
         // that is offset 2.
         int lines = Mathf.FloorToInt(textComponent.preferredHeight / lineHeight) + 1;
-        int newOffset = Mathf.Max(0, lines - linesPerPage);
-
-        return newOffset;
+        return Mathf.Max(0, lines - linesPerPage);
     }
 
     private void calculateLastPage()
