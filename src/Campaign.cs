@@ -93,7 +93,7 @@ public class Campaign : MonoBehaviour
                         count++;
                     }
                 }
-                return (float)count / (float)levels.Count;
+                return (float)count / levels.Count;
             }
         }
 

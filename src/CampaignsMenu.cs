@@ -86,7 +86,7 @@ public class CampaignsMenu : MonoBehaviour {
 
 	void scrollToItem(int index) {
 		Vector2 delta = (Vector2)Input.mousePosition - startTouchPosition;
-        delta = delta / (float)Screen.width * 1024f;
+        delta = delta / Screen.width * 1024f;
 
 		bool verticalScroll = Mathf.Abs(delta.x) < 10f;
 		if (!verticalScroll || index == highlightIndex) {
@@ -134,10 +134,10 @@ public class CampaignsMenu : MonoBehaviour {
             
             if (camp.unlocked) {
                 bool completed = camp.completed;
-			    float key = camp.percentCompleted;
-			    int progressPercent = Mathf.RoundToInt(key * 100f);
+			    float progress = camp.percentCompleted;
+			    int progressPercent = Mathf.RoundToInt(progress * 100f);
 			    labelCampaignProgress.text = completed ? __.l("TERM_COMPLETED") : "" + progressPercent + "%";
-			    sliderCampaignProgress.normalizedValue = key;
+			    sliderCampaignProgress.normalizedValue = progress;
 				bool btLevels = (camp.lastUnlockedLevel != null) ? camp.lastUnlockedLevel.indexInCampaign > 0 : false;
 				buttonLevels.gameObject.SetActive(btLevels);
 
@@ -157,7 +157,7 @@ public class CampaignsMenu : MonoBehaviour {
             }
 		}
 
-		anlignPlayButton();
+		alignPlayButton();
 	}
 	
 	public void toggleLevelsList() {
@@ -199,7 +199,7 @@ public class CampaignsMenu : MonoBehaviour {
     private void Update()
     {
         if (!isManualScrolling) {
-			Vector3 newPos = (-(float)highlightIndex * entrySpacing);
+			Vector3 newPos = (-highlightIndex * entrySpacing);
 
 			scrollNode.transform.position = Vector3.SmoothDamp(scrollNode.transform.position, newPos, ref scrollVelocity, scrollTime);
 		}
@@ -217,7 +217,7 @@ public class CampaignsMenu : MonoBehaviour {
     private void checkInput() {
 		Vector2 dragDelta = Vector2.zero;
 		if (Input.GetMouseButtonDown(0)) {
-			startTouchPosition = lastTouchPosition = (Vector2)Input.mousePosition;
+			startTouchPosition = lastTouchPosition = Input.mousePosition;
 			isManualScrolling = true;
 		} else if (Input.GetMouseButtonUp(0)) {
 			isManualScrolling = false;
@@ -225,10 +225,10 @@ public class CampaignsMenu : MonoBehaviour {
 
 		if (Input.GetMouseButton(0)) {
 			dragDelta = (Vector2)Input.mousePosition - lastTouchPosition;
-			lastTouchPosition = (Vector2)Input.mousePosition;
+			lastTouchPosition = Input.mousePosition;
 		}
 
-        float translateDelta = (dragDelta.x / (float)Screen.width) * 1024f;
+        float translateDelta = (dragDelta.x / Screen.width) * 1024f;
         translateDelta = translateDelta * scrollSpeed;
         scrollNode.transform.Translate(translateDelta, 0f, 0f);
 
@@ -247,7 +247,7 @@ public class CampaignsMenu : MonoBehaviour {
     }
 	
 	private void moveToItem(int idx) {
-		Vector3 newPos = (-(float)idx * entrySpacing);
+		Vector3 newPos = (-idx * entrySpacing);
 		scrollNode.transform.position = newPos;
 	}
 
@@ -258,7 +258,7 @@ public class CampaignsMenu : MonoBehaviour {
 	bool autoScroll = false;
 
 	// Place Play button over campain image on the map
-	void anlignPlayButton() {
+	void alignPlayButton() {
 		buttonStatusIcon.gameObject.SetActive(true);
 
 		GameObject entry = campaignPreviews[highlightIndex];

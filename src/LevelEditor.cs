@@ -459,8 +459,8 @@ public class LevelEditor : MonoBehaviour {
 		swapLevels(index, index + 1);
 	}
 	public void swapLevels(int pos1, int pos2) {
-		int floor = Game.get().levelsData.Count;
-		if(pos1 < 0 || pos2 < 0 || pos1 >= floor || pos2 >= floor || pos1 == pos2) {
+		int count = Game.get().levelsData.Count;
+		if(pos1 < 0 || pos2 < 0 || pos1 >= count || pos2 >= count || pos1 == pos2) {
 			return;
 		}
 

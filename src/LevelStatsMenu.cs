@@ -74,12 +74,12 @@ public class LevelStatsMenu : MonoBehaviour {
 		// Facebook OpenGraph stats sharing
 		if (null != shareWidgetLevel) {
 			
-			SocialManager.OpenGraphStory space = new SocialManager.OpenGraphStory();
-			space.platform = SocialManager.SocialPlatform.FACEBOOK;
-			space.appNamespace = "YOUR_APP_NAMESPACE";
-			space.action = "master";
-			space["level"] = "http://samples.ogp.me/796566407085809";
-			shareWidgetLevel.userStory = space;
+			SocialManager.OpenGraphStory story = new SocialManager.OpenGraphStory();
+			story.platform = SocialManager.SocialPlatform.FACEBOOK;
+			story.appNamespace = "YOUR_APP_NAMESPACE";
+			story.action = "master";
+			story["level"] = "http://samples.ogp.me/796566407085809";
+			shareWidgetLevel.userStory = story;
 			shareWidgetLevel.shareReward = new ItemData(Items.Coins, rewardAmount);
 			shareWidgetLevel.callToAction = __.l ("MSG_SOCIAL_SHARE_LEVEL");
 			shareWidgetLevel.open(enableSharing);
@@ -181,7 +181,7 @@ public class LevelStatsMenu : MonoBehaviour {
 	public void close() {
 		hide();
 		if (!showRankInfo()) {
-			if ((bool)listener) {
+			if (listener) {
 				listener.SendMessage("OnStatsMenuDismissed");
 			}
 		}
