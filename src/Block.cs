@@ -105,10 +105,10 @@ public class Block : MonoBehaviour {
 	public Vector3 rotation = Vector3.zero;
 	private bool _isAnimating = false;
 	/// <summary>
-	/// Set by rotateLayerAnimated; animatedRotationAngle below is in degrees per second.
+	/// Set by rotateLayerAnimated; animatedRotationSpeed below is in degrees per second.
 	/// </summary>
 	private float targetRotation = 0;
-	private float animatedRotationAngle = 0;
+	private float animatedRotationSpeed = 0;
 
 	public Vector3 loc = Vector3.zero;
 	private LineRenderer lineGrid;
@@ -313,13 +313,13 @@ public class Block : MonoBehaviour {
 	}
 
 	void animateBlock() {
-		float delta = Time.deltaTime * animatedRotationAngle;
+		float delta = Time.deltaTime * animatedRotationSpeed;
 		updateRotation(delta, axisToVector(activeAxis));
 		
 		// With 90 degrees over 0.5 s the rate is 180 degrees per second; the frame that passes the
 		// target stops it, and releaseBlock snaps away any overshoot.
-		if ((animatedRotationAngle > 0 && rotAngle >= targetRotation) ||
-		    (animatedRotationAngle < 0 && rotAngle < targetRotation)) {
+		if ((animatedRotationSpeed > 0 && rotAngle >= targetRotation) ||
+		    (animatedRotationSpeed < 0 && rotAngle < targetRotation)) {
 			isAnimating = false;
 			releaseBlock();
 		}
@@ -479,10 +479,10 @@ public class Block : MonoBehaviour {
 			return;
 		}
 
-		Vector3 offsetIn3d = getLocation();
-		Vector3 otherOffsetIn3d = other.getLocation();
+		Vector3 location = getLocation();
+		Vector3 otherLocation = other.getLocation();
 
-		Vector3 offset = otherOffsetIn3d - offsetIn3d;
+		Vector3 offset = otherLocation - location;
 		// Only face neighbours pass; a diagonal offset such as (1,1,0) has length 1.41 and is
 		// rejected.
 		if (offset.magnitude > 1) {
@@ -515,10 +515,10 @@ public class Block : MonoBehaviour {
 	}
  
 	public void breakConnection(Block other) {
-		Vector3 offsetIn3d = getLocation();
-		Vector3 otherOffsetIn3d = other.getLocation();
+		Vector3 location = getLocation();
+		Vector3 otherLocation = other.getLocation();
 		
-		Vector3 offset = otherOffsetIn3d - offsetIn3d;
+		Vector3 offset = otherLocation - location;
 
 		Directions fromDirection = offsetToDirection(offset);
 		Directions fromOtherDirection = other.offsetToDirection(-offset);
@@ -612,10 +612,10 @@ public class Block : MonoBehaviour {
 	}
 
 	public bool isValidConnection(Block other) {
-		Vector3 offsetIn3d = getLocation();
-		Vector3 otherOffsetIn3d = other.getLocation();
+		Vector3 location = getLocation();
+		Vector3 otherLocation = other.getLocation();
 		
-		Vector3 offset = otherOffsetIn3d - offsetIn3d;
+		Vector3 offset = otherLocation - location;
 		Directions fromDirection = Directions.Unknown;
 		// Both sides must have a pipe facing each other; the shared ref only receives the last
 		// direction.
@@ -627,10 +627,10 @@ public class Block : MonoBehaviour {
 	}
 
 	public bool isBrokenConnection(Block other, ref Directions dir) {
-		Vector3 offsetIn3d = getLocation();
-		Vector3 otherOffsetIn3d = other.getLocation();
+		Vector3 location = getLocation();
+		Vector3 otherLocation = other.getLocation();
 		
-		Vector3 offset = otherOffsetIn3d - offsetIn3d;
+		Vector3 offset = otherLocation - location;
 		bool hasConn = hasConnection(offset, ref dir);
 		Directions otherDirections = Directions.Unknown;
 		if (hasConn && !other.hasConnection(-offset, ref otherDirections)) {
@@ -891,7 +891,7 @@ public class Block : MonoBehaviour {
 
 		// For example, 90 degrees over 0.5 s gives 180 degrees per second; Update then calls
 		// animateBlock each frame.
-		animatedRotationAngle = angle / duration;
+		animatedRotationSpeed = angle / duration;
 		isAnimating = true;
 	}
 	
@@ -964,7 +964,7 @@ public class Block : MonoBehaviour {
 		return Vector3.up;
 	}
 
-	public Vector3 directionToVector(Directions dir, bool wordCoordinates = false) {
+	public Vector3 directionToVector(Directions dir, bool localCoordinates = false) {
 		Vector3 dirVec = Vector3.zero;
 		switch (dir) {
 		case Directions.Forward: dirVec = Vector3.forward; break;
@@ -978,7 +978,7 @@ public class Block : MonoBehaviour {
 		}
 		// By default the local direction is turned into world space; true returns the unturned
 		// unit vector, and Unknown gives zero.
-		if (!wordCoordinates) {
+		if (!localCoordinates) {
 			dirVec = (orientation * dirVec);
 		}
 		return dirVec;
@@ -1065,11 +1065,11 @@ public class Block : MonoBehaviour {
 		if (Application.isEditor) {
 			for (int i = 0; i < connections.Length; i++) {
 				if(connections [i]) {
-					Vector3 otherOffsetIn3d = directionToVector((Directions)i);
+					Vector3 pipeDirection = directionToVector((Directions)i);
 					Gizmos.color = Color.blue;
 					// In the editor, a blue line of one block length points along each local pipe,
 					// turned to world space.
-					Gizmos.DrawLine(transform.position, transform.position + blockLength * otherOffsetIn3d);
+					Gizmos.DrawLine(transform.position, transform.position + blockLength * pipeDirection);
 				}
 			}
 		}

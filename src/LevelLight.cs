@@ -2,13 +2,13 @@ using UnityEngine;
 
 public class LevelLight : MonoBehaviour {
 	public GameCamera cam;
-	private Vector3 _lastViewOrbit;
+	private Vector3 _startViewOrbit;
 	private Quaternion _startRotation;
 
 	// Use this for initialization
 	void Start () {
 		if(null != cam) {
-			_lastViewOrbit = cam.viewOrbit;
+			_startViewOrbit = cam.viewOrbit;
 		}
 		_startRotation = transform.rotation;
 	}
@@ -19,7 +19,7 @@ public class LevelLight : MonoBehaviour {
 			return;
 		}
 
-		float dy = cam.viewOrbit.y - _lastViewOrbit.y;
+		float dy = cam.viewOrbit.y - _startViewOrbit.y;
 		transform.rotation = _startRotation;
 		transform.RotateAround(cam.target, Vector3.up, dy);
 	}

@@ -55,7 +55,7 @@ public class PuzzleSolver : MonoBehaviour {
 
     public bool animate = true;
     public float animationDuration = 3f;
-    private float _animSpeed;
+    private float _animDuration;
 
     /// <summary>
     /// Index of the last applied entry in shuffleSteps; -1 means none is applied and the cubes are
@@ -128,7 +128,7 @@ public class PuzzleSolver : MonoBehaviour {
 
     public void reset()
     {
-        _animSpeed = animationDuration;
+        _animDuration = animationDuration;
 
         // reset
         isAnimating = false;
@@ -171,7 +171,7 @@ public class PuzzleSolver : MonoBehaviour {
     public void forwardToEnd()
     {
         // Each fast-forward move runs fastForwardMultiplier times quicker, e.g. 3 s / 3 = 1 s.
-        _animSpeed = animationDuration / fastForwardMultiplier;
+        _animDuration = animationDuration / fastForwardMultiplier;
         // With 6 entries and currentStep 1 this is 5. Update moves again while the count stays
         // positive, and the index check in moveShuffleSteps skips moves past the last entry.
         animateSteps = totalSteps - currentStep;
@@ -181,7 +181,7 @@ public class PuzzleSolver : MonoBehaviour {
 
     public void moveStep(int step)
     {
-        moveShuffleSteps(step, animate, _animSpeed);
+        moveShuffleSteps(step, animate, _animDuration);
     }
 
     public void moveShuffleSteps(int step, bool doAnimate=true, float duration = 2)
@@ -286,7 +286,7 @@ public class PuzzleSolver : MonoBehaviour {
         playShuffleStep(start, durationPerStep);
         // Start 2 and end 4 give 3, so Update plays entries 3 and 4 and then deactivates the
         // solver. Only the first entry uses durationPerStep; later ones go through moveStep with
-        // _animSpeed.
+        // _animDuration.
         animateSteps = end - start + 1;
         fastForward = true;
     }
