@@ -658,7 +658,7 @@ public class Block : MonoBehaviour {
 		return count;
 	}
 
-	public int neigboursCount() {
+	public int neighboursCount() {
 		int count = 0;
 		for (int i = 0; i < neighbours.Length; i++) {
 			if (null != neighbours[i]) {
